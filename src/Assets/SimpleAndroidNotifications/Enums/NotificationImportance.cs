@@ -1,0 +1,17 @@
+namespace Assets.SimpleAndroidNotifications.Enums
+{
+    /// <summary>
+    /// Values match Android's NotificationManager importance levels, including -1000 for
+    /// unspecified.
+    /// </summary>
+    public enum NotificationImportance
+    {
+        Unspecified = -1000,
+        None = 0,
+        Min = 1,
+        Low = 2,
+        Default = 3,
+        High = 4,
+        Max = 5,
+    }
+}
