@@ -251,6 +251,7 @@ public class UserAccountSceneManager : MonoBehaviour
     {
         txtToast.text = msg;
         txtToast.color = success ? Color.green : Color.red;
+        StartCoroutine(_ToastTimer(time));
     }
 
     IEnumerator _ToastTimer(float t)

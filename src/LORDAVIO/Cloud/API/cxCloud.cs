@@ -274,7 +274,7 @@ namespace LORDAVIO.Cloud.API {
         {
             // Create payload
             var dict = new Dictionary<string, object>{{name, value}};
-            var dataJson = JsonWriter.Serialize(dict);
+            var dataJson = JsonFx.Json.JsonWriter.Serialize(dict);
 
             _bc.PlayerStateService.UpdateAttributes(dataJson, false, delegate (string response, object cbObject) {
 

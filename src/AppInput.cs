@@ -1,0 +1,9 @@
+/// <summary>
+/// Input the OS passes to the front app's OnInput.
+/// </summary>
+public enum AppInput
+{
+	HOME,
+	BACK,
+	SELECT
+}

@@ -1,0 +1,10 @@
+namespace LORDAVIO.AppUpdates.API
+{
+    public enum UpdateStatus
+    {
+        Unknown,
+        LatestVersion,
+        UpdateAvailable,
+        UpdateRequired
+    }
+}
