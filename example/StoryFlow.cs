@@ -25,26 +25,31 @@ public static class StoryFlow
 		GameObject mia = Actor(flow, "Mia");
 		GameObject viktor = Actor(flow, "Viktor");
 
+		GameFlowChapter first = Chapter(flow, "Chapter1", "prologue", mia);
+		GameFlowChapter second = Chapter(flow, "Chapter2", "debts", viktor);
+
 		// Mia brings the player in: a welcome gift, the first news and a mining share contract.
-		GameFlowChapter first = Chapter(flow, "Chapter1", "prologue", mia,
+		Nodes(first,
 			new ContactVisibility { overrideAgent = mia, visible = true, triggerNotification = true },
-			new RealtimeWait { waitTime = 10 },
+			new RealtimeWait { waitTime = 5 },
 			new ReceiveBytecoins { overrideAgent = mia, amount = 1000, transaction = "Welcome to ORION" },
 			new ContactRelationship { contactActor = mia, adjust = 1f },
-			new ReleaseNews { title = "Bytecoin reaches a new all-time high", story = "Miners everywhere celebrate as the coin climbs again.", featuredScene = NewsScene, tag = "market", flowWait = 30 },
+			new ReleaseNews { title = "Bytecoin reaches a new all-time high", story = "Miners everywhere celebrate as the coin climbs again.", featuredScene = NewsScene, tag = "market", flowWait = 15 },
 			new SetContract { contractId = "mia-mining", payer = "Mia", description = "Mining share with Mia", amount = 2000, share = 0.5f },
 			new ContractPayment { contractId = "mia-mining", amount = 1000 },
 			new AdjustContractShare { contractId = "mia-mining", share = 0.25f, relative = true },
 			new AdjustContractAmount { contractId = "mia-mining", amount = 500, relative = true },
 			new ContractPayment { contractId = "mia-mining" },
-			new CheckBytecoins { checkType = CompareMethod.GreaterOrEqualTo, value = 1000 });
+			new CheckBytecoins { checkType = CompareMethod.GreaterOrEqualTo, value = 1000 },
+			// names its successor itself (the default would be the same sibling)
+			new SetNextChapter { nextChapter = second.gameObject });
 
 		// Viktor lends money and wants it back with interest.
-		GameFlowChapter second = Chapter(flow, "Chapter2", "debts", viktor,
+		Nodes(second,
 			new ContactVisibility { overrideAgent = viktor, visible = true, triggerNotification = true },
 			new CheckRelationship { contactActor = mia, checkType = CompareMethod.GreaterOrEqualTo, value = 1f },
 			new SetContract { contractId = "viktor-loan", payer = "@me", payee = "Viktor", description = "Loan from Viktor", amount = 600 },
-			new ReleaseNews { title = "Loan sharks circle the crypto market", story = "Private lenders ask for ever higher interest.", tag = "crime", flowWait = 60 },
+			new ReleaseNews { title = "Loan sharks circle the crypto market", story = "Private lenders ask for ever higher interest.", tag = "crime", flowWait = 20 },
 			new ContractPayment { contractId = "viktor-loan", amount = 300, deleteIfDone = true },
 			new SendBytecoins { senderContact = viktor, amount = 100, transaction = "Interest for Viktor" },
 			new DeactivateContract { contractId = "viktor-loan" },
@@ -52,10 +57,6 @@ public static class StoryFlow
 			new DeleteContract { contractId = "mia-mining" },
 			new ReleaseNews { title = "Mining pools report record payouts", story = "Small miners share in the boom.", featuredScene = NewsScene, tag = "market" });
 
-		// The first chapter names its successor itself (the default would be the same sibling).
-		first.blackboard.variables["next"] = new Variable(second.gameObject);
-		first.GetComponent<FSMOwner>().graph.allNodes.Add(new Node(new SetNextChapter { nextChapter = second.gameObject }));
-		first.GetComponent<FSMOwner>().graph.allNodes = first.GetComponent<FSMOwner>().graph.allNodes;
 		return flow;
 	}
 
@@ -74,17 +75,11 @@ public static class StoryFlow
 	}
 
 	/// <summary>
-	/// A chapter whose graph runs one node per task, in order; its blackboard holds a contact, a
-	/// number and a share.
+	/// A chapter; its blackboard holds a contact, a number and a share.
 	/// </summary>
-	static GameFlowChapter Chapter(GameFlowManager flow, string name, string trackingTag, GameObject contact, params Task[] tasks)
+	static GameFlowChapter Chapter(GameFlowManager flow, string name, string trackingTag, GameObject contact)
 	{
 		GameObject go = Child(flow.rootChapters, name);
-		Graph graph = new Graph();
-		List<Node> nodes = new List<Node>();
-		foreach (Task task in tasks) nodes.Add(new Node(task));
-		graph.allNodes = nodes;
-		go.AddComponent<FSMOwner>().graph = graph;
 		GameFlowChapter chapter = go.AddComponent<GameFlowChapter>();
 		chapter.trackingTag = trackingTag;
 		chapter.blackboard = go.AddComponent<Blackboard>();
@@ -92,5 +87,15 @@ public static class StoryFlow
 		chapter.blackboard.variables["bytecoins"] = new Variable(1000);
 		chapter.blackboard.variables["share"] = new Variable(0.5f);
 		return chapter;
+	}
+
+	/// <summary>
+	/// The chapter's graph runs one node per task, in order.
+	/// </summary>
+	static void Nodes(GameFlowChapter chapter, params Task[] tasks)
+	{
+		List<Node> nodes = new List<Node>();
+		foreach (Task task in tasks) nodes.Add(new Node(task));
+		chapter.gameObject.AddComponent<FSMOwner>().graph = new Graph { allNodes = nodes };
 	}
 }

@@ -76,7 +76,6 @@ namespace BrainCloud
 
 		internal static void Save()
 		{
-			Directory.CreateDirectory(Path.GetDirectoryName(_path));
 			File.WriteAllText(_path, _state.ToString());
 		}
 

@@ -21,7 +21,7 @@ namespace UnityEngine
 		internal static List<KeyValuePair<MonoBehaviour, KeyValuePair<string, float>>> invokes = new List<KeyValuePair<MonoBehaviour, KeyValuePair<string, float>>>();
 		internal static List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
 		internal static List<KeyValuePair<Task, Action>> pending = new List<KeyValuePair<Task, Action>>();
-		static Dictionary<string, MethodInfo> _methods = new Dictionary<string, MethodInfo>();
+		static Dictionary<(Type, string, int), MethodInfo> _methods = new Dictionary<(Type, string, int), MethodInfo>();
 
 		internal static SceneData sceneForNew { get { return building ?? active; } }
 
@@ -77,7 +77,7 @@ namespace UnityEngine
 
 		static MethodInfo FindMethod(Type type, string name, int argc)
 		{
-			string key = type.FullName + "." + name + "/" + argc;
+			var key = (type, name, argc);
 			MethodInfo found;
 			if (_methods.TryGetValue(key, out found)) return found;
 			for (Type t = type; found == null && t != typeof(MonoBehaviour); t = t.BaseType)
@@ -239,7 +239,7 @@ namespace UnityEngine
 			{
 				suspend--;
 			}
-			if (copy.activeInHierarchy) Activate(copy, true);
+			if (suspend == 0 && copy.activeInHierarchy) Activate(copy, true);
 			return original is GameObject ? copy : map[original];
 		}
 
@@ -295,9 +295,10 @@ namespace UnityEngine
 					if (go.transform._parent == null && go._scene != ddol) DestroyNow(go);
 				foreach (var old in scenes) old.isLoaded = false;
 				scenes.Clear();
-				scenes.Add(s);
 				active = s;
 			}
+			if (!scenes.Contains(s)) scenes.Add(s);
+			int first = all.Count;
 			building = s;
 			suspend++;
 			try
@@ -314,7 +315,8 @@ namespace UnityEngine
 				building = null;
 			}
 			s.isLoaded = true;
-			foreach (var go in s.Roots()) if (go._active) Activate(go, true);
+			foreach (var go in all.GetRange(first, all.Count - first))
+				if (!go._destroyed && go.transform._parent == null && go._active) Activate(go, true);
 			op.isDone = true;
 		}
 

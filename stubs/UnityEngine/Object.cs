@@ -118,7 +118,7 @@ namespace UnityEngine
 			if (value == _active) return;
 			bool was = activeInHierarchy;
 			_active = value;
-			if (was != activeInHierarchy) Engine.Activate(this, !was);
+			if (was != activeInHierarchy && Engine.suspend == 0) Engine.Activate(this, !was);
 		}
 
 		public T GetComponent<T>()
@@ -189,7 +189,7 @@ namespace UnityEngine
 				Transform t = go._transform;
 				int i = parts.Length - 2;
 				for (; i >= 0 && t._parent != null && t._parent.name == parts[i]; i--) t = t._parent;
-				if (i < 0 && (parts.Length == 1 || t._parent == null)) return go;
+				if (i < 0 && (!name.StartsWith("/") || t._parent == null)) return go;
 			}
 			return null;
 		}

@@ -54,7 +54,7 @@ namespace UnityEngine
 
 		public static string persistentDataPath
 		{
-			get { return _persistentDataPath ?? Path.GetFullPath(Environment.GetEnvironmentVariable("ORION_DATA") ?? "OrionData"); }
+			get { return Directory.CreateDirectory(_persistentDataPath ?? Environment.GetEnvironmentVariable("ORION_DATA") ?? "OrionData").FullName; }
 			internal set { _persistentDataPath = value; }
 		}
 

@@ -1,0 +1,298 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+using static SmartphoneScene;
+
+public static partial class OtherScenes
+{
+	public const string BlackJackScene = "BlackJackScene";
+
+	/// <summary>
+	/// The table under the "@BlackJack" root (the phone's app finds the bridge there) and the camera
+	/// "Camera". Key paths: @BlackJack/Chips/Chip5|Chip25|Chip100, @BlackJack/UI/Deal (reads Hit while
+	/// a hand plays), @BlackJack/UI/Clear|Stand|DoubleDown|Split,
+	/// @BlackJack/UI/Insurance/YesButton|NoButton.
+	/// </summary>
+	static void BuildBlackJack()
+	{
+		Transform root = Ui(null, "@BlackJack");
+		Translations tr = Ui(root, "Translations").gameObject.AddComponent<Translations>();
+		Transform game = Ui(root, "Game");
+		BlackJackTable table = game.gameObject.AddComponent<BlackJackTable>();
+		Transform dealer = Ui(root, "Dealer");
+		dealer.position = new Vector3(0f, 1f, 0f);
+		dealer.gameObject.AddComponent<Dealer>();
+		table.dealerHand = dealer.gameObject.AddComponent<Hand>();
+		table.dealerHand.scoreText = Txt(dealer, "Score");
+
+		Transform t = Ui(root, "Player");
+		t.gameObject.AddComponent<AudioSource>();
+		Player player = table.player = t.gameObject.AddComponent<Player>();
+		root.gameObject.AddComponent<BlackJackBridge>().player = player;
+		player.standardHand = PlayerHand(t, "Hand", tr, new Vector3(0f, -1f, 0f));
+		player.splitHand = PlayerHand(t, "SplitHand", tr, new Vector3(1.5f, -1f, 0f));
+		player.splitHand.isSplitHand = true;
+		player.bytecoins = Badge(root);
+
+		Transform chips = Ui(root, "Chips");
+		ChipManager cm = player.chipManager = table.chips = chips.gameObject.AddComponent<ChipManager>();
+		cm.player = player;
+		cm.stacks = new[] { Stack(chips, "Stack", false, 0f), Stack(chips, "SplitStack", true, 1.5f) };
+		ChipToggle toggle = chips.gameObject.AddComponent<ChipToggle>();
+		toggle.chips = new[] { Chip(chips, table, 5), Chip(chips, table, 25), Chip(chips, table, 100) };
+
+		Transform reset = Ui(root, "TableReset");
+		reset.gameObject.AddComponent<AudioSource>();
+		TableResetManager trm = reset.gameObject.AddComponent<TableResetManager>();
+		trm.chipManager = cm;
+		trm.DELAY = 1f;
+		trm.chipTray = Spot(reset, "Tray", 0f, 2f);
+		trm.playerChips = Spot(reset, "PlayerChips", 0f, -2f);
+		trm.discardPile = Spot(reset, "Discard", 2f, 1f);
+
+		Transform ui = Ui(root, "UI");
+		UIStates s = player.uiStates = table.uiStates = ui.gameObject.AddComponent<UIStates>();
+		s.player = player;
+		s.translations = tr;
+		s.chipToggle = toggle;
+		s.dealer = dealer.GetComponent<Dealer>();
+		s.game = game.gameObject.AddComponent<BlackjackGame>();
+		s.rootPlaceBetTip = Txt(ui, "PlaceBetTip", "Place your bet").gameObject;
+		s.dealButton = LBtn(ui, "Deal", "", table.DealOrHit);
+		s.clearButton = LBtn(ui, "Clear", "", table.ClearBet).gameObject;
+		s.standButton = LBtn(ui, "Stand", "", table.Stand);
+		s.doubleDownButton = LBtn(ui, "DoubleDown", "", table.DoubleDown);
+		s.splitButton = LBtn(ui, "Split", "", table.Split);
+		s.gameOverPanel = Img(ui, "GameOverPanel").gameObject;
+		s.gameOverText = Txt(ui, "GameOverText").gameObject;
+		s.creditsText = Txt(ui, "Credits").gameObject;
+		s.insurancePanel = Txt(ui, "Insurance").gameObject;
+		LBtn(s.insurancePanel.transform, "YesButton", "", () => table.Insurance(true));
+		LBtn(s.insurancePanel.transform, "NoButton", "", () => table.Insurance(false));
+		Txt(ui, "TotalBet").gameObject.AddComponent<TotalBetText>().player = player;
+		Txt(ui, "SplitBet").gameObject.AddComponent<SplitBetText>().player = player;
+
+		// The camera backs off until the table's edge shows, and zooms out while bets are placed.
+		Transform edge = Ui(Ui(null, "Table"), "Edge");
+		edge.position = new Vector3(2f, 1f, 0f);
+		Transform cam = Ui(null, "Camera");
+		cam.gameObject.AddComponent<Camera>();
+		cam.position = new Vector3(0f, 0f, -1f);
+		ZoomOutUntilObjectInSight zoom = cam.gameObject.AddComponent<ZoomOutUntilObjectInSight>();
+		zoom.targetObject = edge.gameObject.AddComponent<SpriteRenderer>();
+		zoom.direction = new Vector3(0f, 0f, -0.5f);
+		zoom.txtTrigger = s.dealButton.GetComponentInChildren<Text>();
+		zoom.secondCam = Ui(cam, "Overlay");
+		zoom.secondCam.gameObject.AddComponent<Camera>();
+	}
+
+	static PlayerHand PlayerHand(Transform parent, string name, Translations tr, Vector3 position)
+	{
+		Transform t = Ui(parent, name);
+		t.position = position;
+		PlayerHand h = t.gameObject.AddComponent<PlayerHand>();
+		h.translations = tr;
+		h.scoreText = Txt(t, "Score");
+		h.splitArrow = Ui(t, "Arrow").gameObject;
+		h.outcomePanel = Img(t, "OutcomePanel").gameObject;
+		h.outcomeText = Txt(t, "Outcome").gameObject;
+		return h;
+	}
+
+	static ChipStack Stack(Transform parent, string name, bool split, float x)
+	{
+		Transform t = Ui(parent, name);
+		t.position = new Vector3(x, -0.5f, 0f);
+		ChipStack stack = t.gameObject.AddComponent<ChipStack>();
+		stack.isSplitBetStack = split;
+		return stack;
+	}
+
+	static Button Chip(Transform parent, BlackJackTable table, int value)
+	{
+		return LBtn(parent, "Chip" + value, "" + value, () => table.Bet(value));
+	}
+
+	static GameObject Spot(Transform parent, string name, float x, float y)
+	{
+		Transform t = Ui(parent, name);
+		t.position = new Vector3(x, y, 0f);
+		return t.gameObject;
+	}
+}
+
+/// <summary>
+/// The dealer's side of a round, which the table's buttons call: deals from a shuffled shoe,
+/// offers insurance (even money on a natural) when the dealer shows an ace, plays the dealer to 17,
+/// pays out and sweeps the table. Cards put in shoe are dealt first, in order.
+/// </summary>
+public class BlackJackTable : MonoBehaviour
+{
+	public Player player;
+	public Hand dealerHand;
+	public UIStates uiStates;
+	public ChipManager chips;
+	public List<CardData.Rank> shoe = new List<CardData.Rank>();
+
+	void Start()
+	{
+		TableResetManager.done = EndRound;
+		player.ResetTable();
+	}
+
+	public void Bet(int value)
+	{
+		Ready();
+		player.AddBet(value);
+		chips.UpdateStacks();
+	}
+
+	public void ClearBet()
+	{
+		Ready();
+		player.ClearBet();
+		chips.UpdateStacks();
+	}
+
+	public void DealOrHit()
+	{
+		if (player.IsPlacingBet())
+		{
+			if (!CanPay(player.currentBet)) return;
+			Ready();
+			player.SubtractBet();
+			player.DealCard(Draw());
+			dealerHand.DealCard(Draw());
+			player.DealCard(Draw());
+			Show();
+			if (dealerHand.tableCards[0].GetComponent<Card>().cardData.rank == CardData.Rank.Ace)
+			{
+				uiStates.SetEnabled(false);
+				uiStates.ToggleInsurancePanel(true, player.IsNatural21());
+				return;
+			}
+		}
+		else
+		{
+			player.DealCard(Draw());
+			Show();
+		}
+		Next();
+	}
+
+	public void Stand()
+	{
+		player.StandOnCurrentHand();
+		Show();
+		Next();
+	}
+
+	public void DoubleDown()
+	{
+		if (!CanPay(player.currentBet)) return;
+		player.DoubleDown(Draw());
+		Show();
+		Next();
+	}
+
+	public void Split()
+	{
+		if (!CanPay(player.currentBet)) return;
+		player.Split();
+		player.DealCard(Draw());
+		Show();
+		Next();
+	}
+
+	public void Insurance(bool yes)
+	{
+		uiStates.ToggleInsurancePanel(false);
+		if (yes && player.IsNatural21())
+		{
+			player.evenMoney = true;
+		}
+		else if (yes && CanPay(player.currentBet / 2))
+		{
+			player.Insurance();
+		}
+		Show();
+		Next();
+	}
+
+	bool CanPay(int amount)
+	{
+		if (player.bytecoins.CanSpend(amount)) return true;
+		player.bytecoins.HighlightOutOfFunds();
+		return false;
+	}
+
+	/// <summary>
+	/// Shows the stand button before a change: UIStates relabels it on every change (and hides it
+	/// again while a bet is placed), but finds its label only while it is shown.
+	/// </summary>
+	void Ready()
+	{
+		uiStates.standButton.gameObject.SetActive(true);
+	}
+
+	void Show()
+	{
+		Ready();
+		player.UpdateScore();
+		dealerHand.UpdateScoreView();
+		uiStates.OnStateChange();
+	}
+
+	/// <summary>
+	/// A split hand that ends passes play to the standard hand, which gets its second card.
+	/// </summary>
+	void Next()
+	{
+		if (player.IsEnded())
+		{
+			StartCoroutine(EndGame());
+		}
+		else if (player.HandIsEnded())
+		{
+			player.NextHand();
+			player.DealCard(Draw());
+			Show();
+			Next();
+		}
+	}
+
+	IEnumerator EndGame()
+	{
+		player.endingGame = true;
+		uiStates.SetEnabled(false);
+		while (dealerHand.currentScore < 17)
+		{
+			yield return new WaitForSeconds(0.5f);
+			dealerHand.DealCard(Draw());
+			dealerHand.UpdateScoreView();
+		}
+		player.AwardWinnings(dealerHand.currentScore, dealerHand.tableCards.Count == 2 && dealerHand.currentScore == 21);
+		yield return new WaitForSeconds(2f);
+		TableResetManager.Cleanup();
+	}
+
+	void EndRound()
+	{
+		dealerHand.ResetHand();
+		Ready();
+		player.ResetTable();
+		chips.UpdateStacks();
+	}
+
+	CardData Draw()
+	{
+		if (shoe.Count == 0)
+		{
+			for (int i = 0; i < 52; i++) shoe.Insert(Random.Range(0, shoe.Count + 1), (CardData.Rank)(i % 13 + 1));
+		}
+		CardData card = new CardData { rank = shoe[0] };
+		shoe.RemoveAt(0);
+		return card;
+	}
+}
