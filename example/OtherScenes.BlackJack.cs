@@ -208,6 +208,7 @@ public class BlackJackTable : MonoBehaviour
 	public void Insurance(bool yes)
 	{
 		uiStates.ToggleInsurancePanel(false);
+		uiStates.SetEnabled(true);
 		if (yes && player.IsNatural21())
 		{
 			player.evenMoney = true;
@@ -281,6 +282,7 @@ public class BlackJackTable : MonoBehaviour
 	{
 		dealerHand.ResetHand();
 		Ready();
+		uiStates.SetEnabled(true);
 		player.ResetTable();
 		chips.UpdateStacks();
 	}

@@ -1,8 +1,8 @@
-// Stand-in for the brainCloud server: an in-memory server kept in braincloud-server.json under
-// Application.persistentDataPath (profiles with their attributes, singletons, currencies, statistics
-// and email identity; global entities; leaderboards; global statistics). Its catalogue (products,
-// XP levels, currencies) is read from catalogue.json next to the program.
-// Reason codes: 40304 no session, 40208 no such identity, 40307 wrong password, 40212 email
+// Stand-in for the brainCloud server: a JSON document in braincloud-server.json under
+// Application.persistentDataPath, read before and written after each request (profiles with their
+// attributes, singletons, currencies, statistics and email identity; global entities; leaderboards;
+// global statistics). Its catalogue (products, XP levels, currencies) is catalogue.json next to the
+// program. Reason codes: 40304 no session, 40208 no such identity, 40307 wrong password, 40212 email
 // attached to another profile; 40332 (not found) and 40601 (receipt refused) are this stand-in's own.
 using System;
 using System.IO;
@@ -36,7 +36,6 @@ namespace BrainCloud
 		private const string FILE_NAME = "braincloud-server.json";
 
 		private static string _path;
-		private static JObject _state;
 		private static JObject _catalogue;
 
 		internal static JObject Catalogue
@@ -51,32 +50,26 @@ namespace BrainCloud
 			}
 		}
 
+		internal static JObject State { get; private set; }
+
 		/// <summary>
-		/// Loaded again whenever persistentDataPath has moved.
+		/// Each request reads the server from its file and writes it back after.
 		/// </summary>
-		internal static JObject State
+		internal static void Load()
 		{
-			get
+			_path = Path.Combine(Application.persistentDataPath, FILE_NAME);
+			State = File.Exists(_path) ? JObject.Parse(File.ReadAllText(_path)) : new JObject
 			{
-				string path = Path.Combine(Application.persistentDataPath, FILE_NAME);
-				if (path != _path)
-				{
-					_path = path;
-					_state = File.Exists(path) ? JObject.Parse(File.ReadAllText(path)) : new JObject
-					{
-						["profiles"] = new JObject(),
-						["entities"] = new JObject(),
-						["leaderboards"] = new JObject(),
-						["statistics"] = new JObject()
-					};
-				}
-				return _state;
-			}
+				["profiles"] = new JObject(),
+				["entities"] = new JObject(),
+				["leaderboards"] = new JObject(),
+				["statistics"] = new JObject()
+			};
 		}
 
 		internal static void Save()
 		{
-			File.WriteAllText(_path, _state.ToString());
+			File.WriteAllText(_path, State.ToString());
 		}
 
 		internal static long Now()

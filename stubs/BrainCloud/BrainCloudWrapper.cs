@@ -139,6 +139,7 @@ namespace BrainCloud
 				string response;
 				try
 				{
+					BrainCloudServer.Load();
 					if (needsSession && sessionProfileId == null)
 					{
 						throw new BrainCloudError(BrainCloudError.NO_SESSION, "No session");
