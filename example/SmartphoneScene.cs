@@ -4,19 +4,15 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The phone scene "orion_smartphone" as code: the OS object "OS" with its bars and screens, the
-/// apps under OS/Apps (each app object named by its appid, its screen under "UI"), OrionCloud with
-/// the push handler, and the story flow. Buttons call what a designer would wire in the inspector.
+/// apps under OS/Apps (each app object named by its appid: home, wallet, news, settings, mining,
+/// slots, wordgame, blackjack, contacts; its screen under "UI"), OrionCloud with the push handler,
+/// and the story flow. Buttons call what a designer would wire in the inspector.
 /// Key paths: OS/Unlock/Slider, OS/Apps/home/UI/Icons/&lt;appid&gt;, OS/AppBar/Home|Back,
 /// OS/Notification/Goto|Close.
 /// </summary>
 public static class SmartphoneScene
 {
 	public const string Name = "orion_smartphone";
-
-	/// <summary>
-	/// The visible apps in icon order.
-	/// </summary>
-	public static readonly string[] AppIds = { "wallet", "news", "settings", "mining", "slots", "wordgame", "blackjack", "contacts" };
 
 	public static void Register()
 	{
@@ -50,9 +46,11 @@ public static class SmartphoneScene
 		blackjack.wait = Txt(ui, "Wait", "Please wait...").gameObject;
 		App<ContactsApp>(os, "contacts", "Contacts", out ui).txtContacts = Txt(ui, "List");
 
-		foreach (string id in AppIds)
+		// One icon per visible app, in the order the launcher fills them, named by the appid.
+		foreach (Transform app in os.rootApps)
 		{
-			Transform icon = Ui(home.rootIcons, id);
+			if (app.GetComponent<SmartphoneApp>().hiddenApp) continue;
+			Transform icon = Ui(home.rootIcons, app.name);
 			AppIcon ai = icon.gameObject.AddComponent<AppIcon>();
 			ai.imgIcon = Img(icon, "Icon");
 			ai.txtAppTitle = Txt(icon, "Title");
@@ -74,7 +72,7 @@ public static class SmartphoneScene
 		os.buttonNotiGoto = Btn(noti, "Goto", os.GotoNotificationApp);
 		os.buttonNotiClose = Btn(noti, "Close", os.CloseNotification);
 
-		os.rootBootscreen = Txt(t, "Boot", "ORION").transform;
+		os.rootBootscreen = Txt(t, "Boot", "Starting up...").transform;
 		os.rootUnlock = Ui(t, "Unlock", false);
 		Txt(os.rootUnlock, "Hint", "Slide to unlock");
 		os.unlockSlider = Ui(os.rootUnlock, "Slider").gameObject.AddComponent<Slider>();

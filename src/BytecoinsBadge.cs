@@ -134,7 +134,7 @@ public class BytecoinsBadge : MonoBehaviour
 
     private IEnumerator _HighlightInsufficientFunds()
     {
-		rootMessage.GetComponentInChildren<Text>().text = (this.balance <= 0 ? "Out of Funds" : "Insufficient Funds");
+		rootMessage.GetComponentInChildren<Text>(true).text = (this.balance <= 0 ? "Out of Funds" : "Insufficient Funds");
 		rootMessage.SetActive(true);
 
         Transform hand = butShop.transform.GetChild(0);
