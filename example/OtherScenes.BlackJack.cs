@@ -40,7 +40,7 @@ public static partial class OtherScenes
 		cm.player = player;
 		cm.stacks = new[] { Stack(chips, "Stack", false, 0f), Stack(chips, "SplitStack", true, 1.5f) };
 		ChipToggle toggle = chips.gameObject.AddComponent<ChipToggle>();
-		toggle.chips = new[] { Chip(chips, table, 5), Chip(chips, table, 25), Chip(chips, table, 100) };
+		toggle.chips = new[] { Chip(chips, player, 5), Chip(chips, player, 25), Chip(chips, player, 100) };
 
 		Transform reset = Ui(root, "TableReset");
 		reset.gameObject.AddComponent<AudioSource>();
@@ -60,7 +60,8 @@ public static partial class OtherScenes
 		s.game = game.gameObject.AddComponent<BlackjackGame>();
 		s.rootPlaceBetTip = Txt(ui, "PlaceBetTip", "Place your bet").gameObject;
 		s.dealButton = LBtn(ui, "Deal", "", table.DealOrHit);
-		s.clearButton = LBtn(ui, "Clear", "", table.ClearBet).gameObject;
+		s.clearButton = LBtn(ui, "Clear", "", player.ClearBet).gameObject;
+		s.clearButton.GetComponent<Button>().onClick.AddListener(cm.UpdateStacks);
 		s.standButton = LBtn(ui, "Stand", "", table.Stand);
 		s.doubleDownButton = LBtn(ui, "DoubleDown", "", table.DoubleDown);
 		s.splitButton = LBtn(ui, "Split", "", table.Split);
@@ -109,9 +110,11 @@ public static partial class OtherScenes
 		return stack;
 	}
 
-	static Button Chip(Transform parent, BlackJackTable table, int value)
+	static Button Chip(Transform parent, Player player, int value)
 	{
-		return LBtn(parent, "Chip" + value, "" + value, () => table.Bet(value));
+		Button b = LBtn(parent, "Chip" + value, "" + value, () => player.AddBet(value));
+		b.onClick.AddListener(player.chipManager.UpdateStacks);
+		return b;
 	}
 
 	static GameObject Spot(Transform parent, string name, float x, float y)
@@ -141,26 +144,11 @@ public class BlackJackTable : MonoBehaviour
 		player.ResetTable();
 	}
 
-	public void Bet(int value)
-	{
-		Ready();
-		player.AddBet(value);
-		chips.UpdateStacks();
-	}
-
-	public void ClearBet()
-	{
-		Ready();
-		player.ClearBet();
-		chips.UpdateStacks();
-	}
-
 	public void DealOrHit()
 	{
 		if (player.IsPlacingBet())
 		{
 			if (!CanPay(player.currentBet)) return;
-			Ready();
 			player.SubtractBet();
 			player.DealCard(Draw());
 			dealerHand.DealCard(Draw());
@@ -228,18 +216,8 @@ public class BlackJackTable : MonoBehaviour
 		return false;
 	}
 
-	/// <summary>
-	/// Shows the stand button before a change: UIStates relabels it on every change (and hides it
-	/// again while a bet is placed), but finds its label only while it is shown.
-	/// </summary>
-	void Ready()
-	{
-		uiStates.standButton.gameObject.SetActive(true);
-	}
-
 	void Show()
 	{
-		Ready();
 		player.UpdateScore();
 		dealerHand.UpdateScoreView();
 		uiStates.OnStateChange();
@@ -281,7 +259,6 @@ public class BlackJackTable : MonoBehaviour
 	void EndRound()
 	{
 		dealerHand.ResetHand();
-		Ready();
 		uiStates.SetEnabled(true);
 		player.ResetTable();
 		chips.UpdateStacks();

@@ -11,7 +11,7 @@ using static SmartphoneScene;
 /// The scenes besides the phone, as code. Key paths: main_menu: Menu/Play, Menu/Options,
 /// Menu/Account, Options/Back|MoreGames|Privacy|ContactUs, Privacy/Panel/Policy|Close,
 /// Updates/Available/Update; user_account: Account/Unsecured/New|Existing|Forgot/..., Account/Secured/Back;
-/// version_error: VersionError/Update|Back; BlackJackScene: see BlackJack().
+/// version_error: VersionError/Update|Back; BlackJackScene: see BuildBlackJack().
 /// </summary>
 public static partial class OtherScenes
 {
@@ -31,7 +31,7 @@ public static partial class OtherScenes
 	static void BuildMainMenu()
 	{
 		Transform menu = Ui(null, "Menu");
-		Txt(menu, "Title", "ORION");
+		Txt(menu, "Title", "Main Menu");
 		Button play = LBtn(menu, "Play", "LEVEL 1", () => cxAds.ShowSceneAd(SmartphoneScene.Name));
 		play.GetComponentInChildren<Text>().gameObject.AddComponent<PatchLevelNr>();
 		LBtn(menu, "Account", "Account", () => SceneManager.LoadScene(UserAccount));
@@ -68,7 +68,7 @@ public static partial class OtherScenes
 		Shown(updates.transform, "Failed", "Update check failed", updates.OnFailed = new UnityEvent());
 		updates.OnFailed.AddListener(() => checking.SetActive(false));
 
-		new GameObject("OrionCloud").AddComponent<OrionCloud>();
+		Cloud();
 	}
 
 	/// <summary>
@@ -120,7 +120,17 @@ public static partial class OtherScenes
 		m.rootLoading = Txt(root, "Loading", "Please wait...").gameObject;
 		m.rootLoading.SetActive(false);
 		m.txtToast = Txt(root, "Toast");
-		new GameObject("OrionCloud").AddComponent<OrionCloud>();
+		Cloud();
+	}
+
+	/// <summary>
+	/// The game's cloud object, as in the phone scene: the first one made lives on, later copies remove themselves.
+	/// </summary>
+	static void Cloud()
+	{
+		GameObject cloud = new GameObject("OrionCloud");
+		cloud.AddComponent<OrionCloud>();
+		cloud.AddComponent<PushMessageHandler>();
 	}
 
 	static InputField Field(Transform parent, string name)

@@ -32,7 +32,7 @@ public static class StoryFlow
 		Nodes(first,
 			new ContactVisibility { overrideAgent = mia, visible = true, triggerNotification = true },
 			new RealtimeWait { waitTime = 5 },
-			new ReceiveBytecoins { overrideAgent = mia, amount = 1000, transaction = "Welcome to ORION" },
+			new ReceiveBytecoins { overrideAgent = mia, amount = 1000, transaction = "Welcome gift" },
 			new ContactRelationship { contactActor = mia, adjust = 1f },
 			new ReleaseNews { title = "Bytecoin reaches a new all-time high", story = "Miners everywhere celebrate as the coin climbs again.", featuredScene = NewsScene, tag = "market", flowWait = 15 },
 			new SetContract { contractId = "mia-mining", payer = "Mia", description = "Mining share with Mia", amount = 2000, share = 0.5f },

@@ -230,7 +230,7 @@ public class UIStates : MonoBehaviour
     {
         // Turns off the Button component itself and greys the label and image to match.
         button.enabled = enabled;
-        button.GetComponentInChildren<Text>().color = enabled ? Color.white : Color.grey;
+        button.GetComponentInChildren<Text>(true).color = enabled ? Color.white : Color.grey;
         button.image.color = enabled ? Color.white : new Color(.5f, .5f, .5f, .5f);
     }
 }

@@ -265,7 +265,7 @@ namespace UnityEngine
 		{
 			for (Type t = src.GetType(); t != typeof(Component); t = t.BaseType)
 				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					if (!f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField)) || t.Namespace == "UnityEngine" || t.Namespace == "UnityEngine.UI"))
+					if (!f.IsDefined(typeof(NonSerializedAttribute)) && (f.IsPublic || f.IsDefined(typeof(SerializeField)) || t.Namespace == "UnityEngine" || t.Namespace == "UnityEngine.UI"))
 						f.SetValue(dst, Remap(f.GetValue(src), map));
 		}
 

@@ -230,6 +230,11 @@ namespace UnityEngine
 			{
 				Console.WriteLine("Error: " + cmd + ": " + e.Message);
 			}
+			catch (Exception e)
+			{
+				// As Unity's input system does, a script's exception is logged and the run goes on.
+				Debug.LogException(e);
+			}
 			return true;
 		}
 
