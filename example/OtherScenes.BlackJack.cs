@@ -12,31 +12,29 @@ public static partial class OtherScenes
 	/// The table under the "@BlackJack" root (the phone's app finds the bridge there) and the camera
 	/// "Camera". Key paths: @BlackJack/Chips/Chip5|Chip25|Chip100, @BlackJack/UI/Deal (reads Hit while
 	/// a hand plays), @BlackJack/UI/Clear|Stand|DoubleDown|Split,
-	/// @BlackJack/UI/Insurance/YesButton|NoButton.
+	/// @BlackJack/UI/Insurance/YesButton|NoButton. Dealing is BlackjackGame's, which is a type only,
+	/// so Deal, DoubleDown and NoButton have no handler.
 	/// </summary>
 	static void BuildBlackJack()
 	{
 		Transform root = Ui(null, "@BlackJack");
 		Translations tr = Ui(root, "Translations").gameObject.AddComponent<Translations>();
 		Transform game = Ui(root, "Game");
-		BlackJackTable table = game.gameObject.AddComponent<BlackJackTable>();
 		Transform dealer = Ui(root, "Dealer");
-		dealer.position = new Vector3(0f, 1f, 0f);
 		dealer.gameObject.AddComponent<Dealer>();
-		table.dealerHand = dealer.gameObject.AddComponent<Hand>();
-		table.dealerHand.scoreText = Txt(dealer, "Score");
 
 		Transform t = Ui(root, "Player");
 		t.gameObject.AddComponent<AudioSource>();
-		Player player = table.player = t.gameObject.AddComponent<Player>();
+		Player player = t.gameObject.AddComponent<Player>();
 		root.gameObject.AddComponent<BlackJackBridge>().player = player;
 		player.standardHand = PlayerHand(t, "Hand", tr, new Vector3(0f, -1f, 0f));
 		player.splitHand = PlayerHand(t, "SplitHand", tr, new Vector3(1.5f, -1f, 0f));
 		player.splitHand.isSplitHand = true;
+		player.currentHand = player.standardHand;
 		player.bytecoins = Badge(root);
 
 		Transform chips = Ui(root, "Chips");
-		ChipManager cm = player.chipManager = table.chips = chips.gameObject.AddComponent<ChipManager>();
+		ChipManager cm = player.chipManager = chips.gameObject.AddComponent<ChipManager>();
 		cm.player = player;
 		cm.stacks = new[] { Stack(chips, "Stack", false, 0f), Stack(chips, "SplitStack", true, 1.5f) };
 		ChipToggle toggle = chips.gameObject.AddComponent<ChipToggle>();
@@ -52,25 +50,25 @@ public static partial class OtherScenes
 		trm.discardPile = Spot(reset, "Discard", 2f, 1f);
 
 		Transform ui = Ui(root, "UI");
-		UIStates s = player.uiStates = table.uiStates = ui.gameObject.AddComponent<UIStates>();
+		UIStates s = player.uiStates = ui.gameObject.AddComponent<UIStates>();
 		s.player = player;
 		s.translations = tr;
 		s.chipToggle = toggle;
 		s.dealer = dealer.GetComponent<Dealer>();
 		s.game = game.gameObject.AddComponent<BlackjackGame>();
 		s.rootPlaceBetTip = Txt(ui, "PlaceBetTip", "Place your bet").gameObject;
-		s.dealButton = LBtn(ui, "Deal", "", table.DealOrHit);
+		s.dealButton = LBtn(ui, "Deal", "", null);
 		s.clearButton = LBtn(ui, "Clear", "", player.ClearBet).gameObject;
 		s.clearButton.GetComponent<Button>().onClick.AddListener(cm.UpdateStacks);
-		s.standButton = LBtn(ui, "Stand", "", table.Stand);
-		s.doubleDownButton = LBtn(ui, "DoubleDown", "", table.DoubleDown);
-		s.splitButton = LBtn(ui, "Split", "", table.Split);
+		s.standButton = LBtn(ui, "Stand", "", player.StandOnCurrentHand);
+		s.doubleDownButton = LBtn(ui, "DoubleDown", "", null);
+		s.splitButton = LBtn(ui, "Split", "", () => player.Split());
 		s.gameOverPanel = Img(ui, "GameOverPanel").gameObject;
 		s.gameOverText = Txt(ui, "GameOverText").gameObject;
 		s.creditsText = Txt(ui, "Credits").gameObject;
 		s.insurancePanel = Txt(ui, "Insurance").gameObject;
-		LBtn(s.insurancePanel.transform, "YesButton", "", () => table.Insurance(true));
-		LBtn(s.insurancePanel.transform, "NoButton", "", () => table.Insurance(false));
+		LBtn(s.insurancePanel.transform, "YesButton", "", player.Insurance);
+		LBtn(s.insurancePanel.transform, "NoButton", "", null);
 		Txt(ui, "TotalBet").gameObject.AddComponent<TotalBetText>().player = player;
 		Txt(ui, "SplitBet").gameObject.AddComponent<SplitBetText>().player = player;
 
@@ -98,6 +96,8 @@ public static partial class OtherScenes
 		h.splitArrow = Ui(t, "Arrow").gameObject;
 		h.outcomePanel = Img(t, "OutcomePanel").gameObject;
 		h.outcomeText = Txt(t, "Outcome").gameObject;
+		h.outcomePanel.SetActive(false);
+		h.outcomeText.SetActive(false);
 		return h;
 	}
 
@@ -122,156 +122,5 @@ public static partial class OtherScenes
 		Transform t = Ui(parent, name);
 		t.position = new Vector3(x, y, 0f);
 		return t.gameObject;
-	}
-}
-
-/// <summary>
-/// The dealer's side of a round, which the table's buttons call: deals from a shuffled shoe,
-/// offers insurance (even money on a natural) when the dealer shows an ace, plays the dealer to 17,
-/// pays out and sweeps the table. Cards put in shoe are dealt first, in order.
-/// </summary>
-public class BlackJackTable : MonoBehaviour
-{
-	public Player player;
-	public Hand dealerHand;
-	public UIStates uiStates;
-	public ChipManager chips;
-	public List<CardData.Rank> shoe = new List<CardData.Rank>();
-
-	void Start()
-	{
-		TableResetManager.done = EndRound;
-		player.ResetTable();
-	}
-
-	public void DealOrHit()
-	{
-		if (player.IsPlacingBet())
-		{
-			if (!CanPay(player.currentBet)) return;
-			player.SubtractBet();
-			player.DealCard(Draw());
-			dealerHand.DealCard(Draw());
-			player.DealCard(Draw());
-			Show();
-			if (dealerHand.tableCards[0].GetComponent<Card>().cardData.rank == CardData.Rank.Ace)
-			{
-				uiStates.SetEnabled(false);
-				uiStates.ToggleInsurancePanel(true, player.IsNatural21());
-				return;
-			}
-		}
-		else
-		{
-			player.DealCard(Draw());
-			Show();
-		}
-		Next();
-	}
-
-	public void Stand()
-	{
-		player.StandOnCurrentHand();
-		Show();
-		Next();
-	}
-
-	public void DoubleDown()
-	{
-		if (!CanPay(player.currentBet)) return;
-		player.DoubleDown(Draw());
-		Show();
-		Next();
-	}
-
-	public void Split()
-	{
-		if (!CanPay(player.currentBet)) return;
-		player.Split();
-		player.DealCard(Draw());
-		Show();
-		Next();
-	}
-
-	public void Insurance(bool yes)
-	{
-		uiStates.ToggleInsurancePanel(false);
-		uiStates.SetEnabled(true);
-		if (yes && player.IsNatural21())
-		{
-			player.evenMoney = true;
-		}
-		else if (yes && CanPay(player.currentBet / 2))
-		{
-			player.Insurance();
-		}
-		Show();
-		Next();
-	}
-
-	bool CanPay(int amount)
-	{
-		if (player.bytecoins.CanSpend(amount)) return true;
-		player.bytecoins.HighlightOutOfFunds();
-		return false;
-	}
-
-	void Show()
-	{
-		player.UpdateScore();
-		dealerHand.UpdateScoreView();
-		uiStates.OnStateChange();
-	}
-
-	/// <summary>
-	/// A split hand that ends passes play to the standard hand, which gets its second card.
-	/// </summary>
-	void Next()
-	{
-		if (player.IsEnded())
-		{
-			StartCoroutine(EndGame());
-		}
-		else if (player.HandIsEnded())
-		{
-			player.NextHand();
-			player.DealCard(Draw());
-			Show();
-			Next();
-		}
-	}
-
-	IEnumerator EndGame()
-	{
-		player.endingGame = true;
-		uiStates.SetEnabled(false);
-		while (dealerHand.currentScore < 17)
-		{
-			yield return new WaitForSeconds(0.5f);
-			dealerHand.DealCard(Draw());
-			dealerHand.UpdateScoreView();
-		}
-		player.AwardWinnings(dealerHand.currentScore, dealerHand.tableCards.Count == 2 && dealerHand.currentScore == 21);
-		yield return new WaitForSeconds(2f);
-		TableResetManager.Cleanup();
-	}
-
-	void EndRound()
-	{
-		dealerHand.ResetHand();
-		uiStates.SetEnabled(true);
-		player.ResetTable();
-		chips.UpdateStacks();
-	}
-
-	CardData Draw()
-	{
-		if (shoe.Count == 0)
-		{
-			for (int i = 0; i < 52; i++) shoe.Insert(Random.Range(0, shoe.Count + 1), (CardData.Rank)(i % 13 + 1));
-		}
-		CardData card = new CardData { rank = shoe[0] };
-		shoe.RemoveAt(0);
-		return card;
 	}
 }

@@ -281,7 +281,7 @@ public static class SmartphoneScene
 	public static Button Btn(Transform parent, string name, UnityAction onClick)
 	{
 		Button b = Ui(parent, name).gameObject.AddComponent<Button>();
-		b.onClick.AddListener(onClick);
+		if (onClick != null) b.onClick.AddListener(onClick);
 		return b;
 	}
 

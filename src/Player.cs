@@ -84,7 +84,7 @@ public class Player : MonoBehaviour
                     playWinSound = true;
                     totalWinnings += GetWinnings(hand);
                 }
-                else if ((dealerScore < 22 && hand.currentScore == dealerScore) && !dealerBlackjack) // Push
+                else if ((dealerScore < 22 && hand.currentScore == dealerScore) && (!dealerBlackjack || hand.IsNatural21())) // Push
                 {
                     totalWinnings += GetPushWinnings(hand);
                 }

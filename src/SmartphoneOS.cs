@@ -332,6 +332,8 @@ public class SmartphoneOS : MonoBehaviour
         if (rootNotification.gameObject.activeSelf)
         {
             NOTIFICATION_DATA nd = _notificationQueue[0];
+            // A same-app notification may have replaced the entry on screen: show its text.
+            txtNotiText.text = nd.text;
             // NOTIFICATION_DATA is a class, so this changes the queued entry itself. Display time
             // uses scaled time and stops while timeScale is 0.
             nd.displayTime -= Time.deltaTime;

@@ -29,11 +29,6 @@ namespace NodeCanvas.Framework
 			get { return GetType().Name; }
 		}
 
-		public string summaryInfo
-		{
-			get { return info; }
-		}
-
 		/// <summary>
 		/// Parameters left unset get an empty one, as the editor gives a new task.
 		/// </summary>

@@ -1,0 +1,94 @@
+using System.Collections.Generic;
+using System.Reflection;
+using LordaRel;
+using LORDAVIO.Ads.API;
+using LORDAVIO.Cloud.API;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using Xunit;
+
+namespace Orion.Tests
+{
+	/// <summary>
+	/// Job 25: cxAds calls from a caller's code, and the ad flags AdSettings takes from the
+	/// "ad_settings" variable and the amount spent.
+	/// </summary>
+	public class AdsTests : ApiTest
+	{
+		[Fact]
+		public void InterstitialLoadsShowsAndCoolsDown()
+		{
+			cxAds.PreloadInterstitial();
+			Assert.Equal(AdState.Loading, cxAds.GetInterstitialState());
+			Host.Frame();
+			Assert.Equal(AdState.AdReady, cxAds.GetInterstitialState());
+
+			cxAds.ShowInterstitial();
+			Assert.True(CxApi.Ads.IsAdActive());
+			Host.Wait(1.5f);
+			Assert.Equal((false, AdState.NoAd), (CxApi.Ads.IsAdActive(), cxAds.GetInterstitialState()));
+			Assert.True(cxAds.GetInterstitialCooldown() > 0);
+
+			// the next ad waits for the cooldown, unless the caller skips it
+			cxAds.PreloadInterstitial();
+			Host.Frame();
+			cxAds.ShowInterstitial();
+			Assert.False(CxApi.Ads.IsAdActive());
+			cxAds.ShowInterstitial(false);
+			Assert.True(CxApi.Ads.IsAdActive());
+		}
+
+		[Fact]
+		public void SceneAdShowsThenTheSceneLoads()
+		{
+			Host.RegisterScene("next", () => new GameObject("Next"));
+			cxAds.PreloadSceneAd();
+			Host.Frame();
+			cxAds.ShowSceneAd("next");
+			Host.Frame();
+			Assert.True(CxApi.Ads.IsAdActive());
+			Assert.Null(Host.Find("Next"));
+			Until(() => Host.Find("Next") != null);
+			Assert.False(CxApi.Ads.IsAdActive());
+
+			// within the cooldown the scene loads without an ad
+			Host.RegisterScene("after", () => new GameObject("After"));
+			cxAds.PreloadSceneAd();
+			Host.Frame();
+			cxAds.ShowSceneAd("after");
+			Host.Frame();
+			Assert.False(CxApi.Ads.IsAdActive());
+			Assert.NotNull(Host.Find("After"));
+		}
+
+		[Theory]
+		[InlineData("start,resume,exit,rewarded", false, false, "start resume exit rewarded")]
+		[InlineData("exit", true, false, "exit")]
+		[InlineData("start,resume,exit,rewarded", true, true, "")]
+		[InlineData("start,rewarded*", true, true, "rewarded")]
+		public void AdFlagsFollowAdSettingsUntilSomethingIsSpent(string adSettings, bool cloud, bool spent, string supported)
+		{
+			CxApi.IsInitDone();
+			CoreSettings settings = (CoreSettings)typeof(CxApi).GetField("_settings", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			settings.defaultSharedVariables = new[] { new BuildProfile.DefaultLocalVariable { name = "ad_settings", value = adSettings } };
+			if (cloud)
+			{
+				OrionCloud oc = new GameObject("OrionCloud").AddComponent<OrionCloud>();
+				if (spent)
+				{
+					oc.LoadProducts(null, null);
+					Until(() => oc.products != null);
+					UnityPurchasing.ApproveNextPurchase();
+					Ok<CloudIapProduct>((ok, fail) => oc.PurchaseProduct(oc.GetLoadedProduct("coins_10"), ok, fail));
+				}
+			}
+
+			List<string> flags = new List<string>();
+			if (AdSettings.SupportsStartAd()) flags.Add("start");
+			if (AdSettings.SupportsResumeAd()) flags.Add("resume");
+			if (AdSettings.SupportsExitAd()) flags.Add("exit");
+			if (AdSettings.SupportsRewardedAd()) flags.Add("rewarded");
+			Assert.Equal(supported, string.Join(" ", flags));
+		}
+	}
+}
