@@ -136,7 +136,6 @@ public static class SmartphoneScene
 		}
 		w.buttonRewardedAd = Btn(packs, "RewardedAd", w.OnClickRewardedAd);
 		w.buttonDonate = Btn(packs, "Donate", w.OnClickDonate);
-		Btn(packs, "TestTopUp", w.OnClickTestTopUp);
 		Transform vip = Ui(shop, "VIP");
 		w.rootShopVIP = vip.gameObject;
 		Txt(vip, "@@txt-info@@", "VIP: a gift of 10,000 Bytecoins while your balance is under 10,000.");

@@ -116,7 +116,9 @@ namespace Orion.Tests
 
 			Host.Tap(Shop + "/Packs/Donate");
 			Assert.True(Logged("OpenURL http://127.0.0.1:8080/donate"));
-			Host.Tap(Shop + "/Packs/TestTopUp");
+			// the test top-up has no button in the start: only a test calls it
+			WalletApp.instance.OnClickTestTopUp();
+			Host.Frame();
 			Assert.Equal("10,100", Text("OS/Apps/wallet/UI/Balance"));
 			Assert.False(Shown(Shop));
 		}
