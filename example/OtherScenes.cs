@@ -123,16 +123,6 @@ public static partial class OtherScenes
 		Cloud();
 	}
 
-	/// <summary>
-	/// The game's cloud object, as in the phone scene: the first one made lives on, later copies remove themselves.
-	/// </summary>
-	static void Cloud()
-	{
-		GameObject cloud = new GameObject("OrionCloud");
-		cloud.AddComponent<OrionCloud>();
-		cloud.AddComponent<PushMessageHandler>();
-	}
-
 	static InputField Field(Transform parent, string name)
 	{
 		return Ui(parent, name).gameObject.AddComponent<InputField>();

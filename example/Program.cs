@@ -9,7 +9,7 @@ public static class Program
 {
 	public static void Main(string[] args)
 	{
-		Host.Reset(Environment.GetEnvironmentVariable("ORION_DATA") ?? "OrionData");
+		Host.Reset(Application.persistentDataPath);
 		Setup();
 		Host.Start(args.Length > 0 ? args[0] : SmartphoneScene.Name);
 		Host.Run(Console.In);

@@ -80,11 +80,18 @@ public static class SmartphoneScene
 		os.rootShutdown = Txt(t, "Shutdown", "Shutting down...").transform;
 		os.rootShutdown.gameObject.SetActive(false);
 
+		Cloud();
+		StoryFlow.Build();
+	}
+
+	/// <summary>
+	/// The game's cloud object: the first one made lives on, later copies remove themselves.
+	/// </summary>
+	public static void Cloud()
+	{
 		GameObject cloud = new GameObject("OrionCloud");
 		cloud.AddComponent<OrionCloud>();
 		cloud.AddComponent<PushMessageHandler>();
-
-		StoryFlow.Build();
 	}
 
 	static T App<T>(SmartphoneOS os, string id, string title, out Transform ui) where T : SmartphoneApp

@@ -136,9 +136,7 @@ namespace UnityEngine.Networking
 
 		public bool isDone { get; private set; }
 		public bool isNetworkError { get; private set; }
-		public bool isHttpError { get; private set; }
 		public string error { get; private set; }
-		public long responseCode { get; private set; }
 		public float downloadProgress { get { return isDone ? 1 : 0; } }
 
 		public static UnityWebRequest Get(string url)
@@ -162,9 +160,7 @@ namespace UnityEngine.Networking
 			Engine.Later(task, () =>
 			{
 				WebAnswer a = task.Result;
-				responseCode = a.code;
 				isNetworkError = a.network;
-				isHttpError = !a.network && a.code >= 400;
 				error = a.error;
 				if (downloadHandler != null) downloadHandler.Receive(a.data, a.error == null);
 				isDone = true;
@@ -173,7 +169,6 @@ namespace UnityEngine.Networking
 			return op;
 		}
 
-		public AsyncOperation SendWebRequest() { return Send(); }
 		public void Dispose() { }
 	}
 

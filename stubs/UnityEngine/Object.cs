@@ -97,7 +97,7 @@ namespace UnityEngine
 
 		public GameObject() : this("New Game Object") { }
 
-		public GameObject(string name, params Type[] components)
+		public GameObject(string name)
 		{
 			this.name = name;
 			_scene = Engine.sceneForNew;
@@ -105,7 +105,6 @@ namespace UnityEngine
 			_transform.gameObject = this;
 			_components.Add(_transform);
 			Engine.all.Add(this);
-			foreach (var t in components) AddComponent(t);
 		}
 
 		public Transform transform { get { return _transform; } }
@@ -214,8 +213,6 @@ namespace UnityEngine
 		}
 
 		public T GetComponent<T>() { return _gameObject.GetComponent<T>(); }
-		public Component GetComponent(Type type) { return _gameObject.GetComponent(type); }
-		public T[] GetComponents<T>() { return _gameObject.GetComponents<T>(); }
 		public T GetComponentInChildren<T>(bool includeInactive = false) { return _gameObject.GetComponentInChildren<T>(includeInactive); }
 		public void SendMessage(string methodName, object value = null) { _gameObject.SendMessage(methodName, value); }
 	}
@@ -253,11 +250,6 @@ namespace UnityEngine
 			Engine.coroutines.Add(c);
 			Engine.Step(c);
 			return c;
-		}
-
-		public void StopAllCoroutines()
-		{
-			Engine.StopCoroutines(this);
 		}
 
 		public void Invoke(string methodName, float time)

@@ -15,9 +15,7 @@ namespace UnityEngine
 		Vector3 _localPosition;
 		Vector3 _localScale = Vector3.one;
 
-		public Vector3 localPosition { get { return _localPosition; } set { _localPosition = value; } }
 		public Vector3 localScale { get { return _localScale; } set { _localScale = value; } }
-		public Quaternion rotation { get { return Quaternion.identity; } set { } }
 		public Transform root { get { return _parent == null ? this : _parent.root; } }
 		public int childCount { get { return _children.Count; } }
 		public Transform GetChild(int index) { return _children[index]; }

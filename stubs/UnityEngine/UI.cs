@@ -11,7 +11,6 @@ namespace UnityEngine.Events
 
 		protected void Add(Delegate d) { _calls.Add(d); }
 		protected void Remove(Delegate d) { _calls.Remove(d); }
-		public void RemoveAllListeners() { _calls.Clear(); }
 
 		protected void Fire(params object[] args)
 		{

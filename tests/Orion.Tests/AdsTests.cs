@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using LordaRel;
 using LORDAVIO.Ads.API;
 using LORDAVIO.Cloud.API;
@@ -68,9 +67,7 @@ namespace Orion.Tests
 		[InlineData("start,rewarded*", true, true, "rewarded")]
 		public void AdFlagsFollowAdSettingsUntilSomethingIsSpent(string adSettings, bool cloud, bool spent, string supported)
 		{
-			CxApi.IsInitDone();
-			CoreSettings settings = (CoreSettings)typeof(CxApi).GetField("_settings", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-			settings.defaultSharedVariables = new[] { new BuildProfile.DefaultLocalVariable { name = "ad_settings", value = adSettings } };
+			SetVariable("ad_settings", adSettings);
 			if (cloud)
 			{
 				OrionCloud oc = new GameObject("OrionCloud").AddComponent<OrionCloud>();

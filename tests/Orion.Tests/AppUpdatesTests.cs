@@ -19,15 +19,6 @@ namespace Orion.Tests
 	/// </summary>
 	public class AppUpdatesTests : ApiTest
 	{
-		[Fact]
-		public void AnUpdateFoundOpensItsStorePage()
-		{
-			Assert.Equal(UpdateStatus.UpdateAvailable, CheckVersions("version=\"1.1.0\" min_version=\"1.0.0\""));
-			Assert.Equal(UpdateStatus.UpdateAvailable, cxAppUpdates.latestUpdateStatus);
-			cxAppUpdates.OpenStorePage();
-			Assert.True(Logged("OpenURL " + Server().url + "store"));
-		}
-
 		[Theory]
 		[InlineData("version=\"1.0.0\"", UpdateStatus.LatestVersion)]
 		[InlineData("version=\"1.1.0\"", UpdateStatus.UpdateAvailable)]

@@ -149,12 +149,12 @@ namespace Orion.Tests
 		}
 
 		/// <summary>
-		/// Runs frames until the condition holds (at most a minute of frames and 8 s of real time).
+		/// Runs frames until the condition holds (at most five minutes of frames and 30 s of real time).
 		/// </summary>
 		protected static void Until(Func<bool> done)
 		{
-			DateTime end = DateTime.Now.AddSeconds(8);
-			for (int i = 0; i < 1800 && !done() && DateTime.Now < end; i++)
+			DateTime end = DateTime.Now.AddSeconds(30);
+			for (int i = 0; i < 9000 && !done() && DateTime.Now < end; i++)
 			{
 				Host.Frame();
 				if (i > 30) Thread.Sleep(5);

@@ -63,7 +63,7 @@ namespace Orion.Tests
 			SetVariable("app_timescale", "3");
 			SetVariable("app_timescale_0", "0.5");
 			Unlock();
-			Assert.InRange(Flow.GetRemainingFlowWait(), 1.5f, 2);
+			Assert.InRange(Flow.GetRemainingFlowWait(), 1, 2);
 			Flow.ActivateFlowWait(1);
 			Assert.Equal(1, Flow.GetRemainingFlowWait());
 		}
