@@ -12,25 +12,26 @@ public static partial class OtherScenes
 	/// The table under the "@BlackJack" root (the phone's app finds the bridge there) and the camera
 	/// "Camera". Key paths: @BlackJack/Chips/Chip5|Chip25|Chip100, @BlackJack/UI/Deal (reads Hit while
 	/// a hand plays), @BlackJack/UI/Clear|Stand|DoubleDown|Split,
-	/// @BlackJack/UI/Insurance/YesButton|NoButton. Dealing is BlackjackGame's, which is a type only,
-	/// so Deal, DoubleDown and NoButton have no handler.
+	/// @BlackJack/UI/Insurance/YesButton|NoButton, the dealer's hand @BlackJack/Dealer. BlackjackGame
+	/// runs the round.
 	/// </summary>
 	static void BuildBlackJack()
 	{
 		Transform root = Ui(null, "@BlackJack");
 		Translations tr = Ui(root, "Translations").gameObject.AddComponent<Translations>();
-		Transform game = Ui(root, "Game");
-		Transform dealer = Ui(root, "Dealer");
-		dealer.gameObject.AddComponent<Dealer>();
+		BlackjackGame game = Ui(root, "Game").gameObject.AddComponent<BlackjackGame>();
+		Transform t = Ui(root, "Dealer");
+		t.position = new Vector3(0f, 1f, 0f);
+		Dealer dealer = game.dealer = t.gameObject.AddComponent<Dealer>();
+		dealer.scoreText = Txt(t, "Score");
 
-		Transform t = Ui(root, "Player");
+		t = Ui(root, "Player");
 		t.gameObject.AddComponent<AudioSource>();
-		Player player = t.gameObject.AddComponent<Player>();
+		Player player = game.player = t.gameObject.AddComponent<Player>();
 		root.gameObject.AddComponent<BlackJackBridge>().player = player;
 		player.standardHand = PlayerHand(t, "Hand", tr, new Vector3(0f, -1f, 0f));
 		player.splitHand = PlayerHand(t, "SplitHand", tr, new Vector3(1.5f, -1f, 0f));
 		player.splitHand.isSplitHand = true;
-		player.currentHand = player.standardHand;
 		player.bytecoins = Badge(root);
 
 		Transform chips = Ui(root, "Chips");
@@ -50,25 +51,25 @@ public static partial class OtherScenes
 		trm.discardPile = Spot(reset, "Discard", 2f, 1f);
 
 		Transform ui = Ui(root, "UI");
-		UIStates s = player.uiStates = ui.gameObject.AddComponent<UIStates>();
+		UIStates s = game.uiStates = player.uiStates = ui.gameObject.AddComponent<UIStates>();
 		s.player = player;
 		s.translations = tr;
 		s.chipToggle = toggle;
-		s.dealer = dealer.GetComponent<Dealer>();
-		s.game = game.gameObject.AddComponent<BlackjackGame>();
+		s.dealer = dealer;
+		s.game = game;
 		s.rootPlaceBetTip = Txt(ui, "PlaceBetTip", "Place your bet").gameObject;
-		s.dealButton = LBtn(ui, "Deal", "", null);
+		s.dealButton = LBtn(ui, "Deal", "", game.OnDeal);
 		s.clearButton = LBtn(ui, "Clear", "", player.ClearBet).gameObject;
 		s.clearButton.GetComponent<Button>().onClick.AddListener(cm.UpdateStacks);
-		s.standButton = LBtn(ui, "Stand", "", player.StandOnCurrentHand);
-		s.doubleDownButton = LBtn(ui, "DoubleDown", "", null);
-		s.splitButton = LBtn(ui, "Split", "", () => player.Split());
+		s.standButton = LBtn(ui, "Stand", "", game.OnStand);
+		s.doubleDownButton = LBtn(ui, "DoubleDown", "", game.OnDoubleDown);
+		s.splitButton = LBtn(ui, "Split", "", game.OnSplit);
 		s.gameOverPanel = Img(ui, "GameOverPanel").gameObject;
 		s.gameOverText = Txt(ui, "GameOverText").gameObject;
 		s.creditsText = Txt(ui, "Credits").gameObject;
 		s.insurancePanel = Txt(ui, "Insurance").gameObject;
-		LBtn(s.insurancePanel.transform, "YesButton", "", player.Insurance);
-		LBtn(s.insurancePanel.transform, "NoButton", "", null);
+		LBtn(s.insurancePanel.transform, "YesButton", "", () => game.OnInsurance(true));
+		LBtn(s.insurancePanel.transform, "NoButton", "", () => game.OnInsurance(false));
 		Txt(ui, "TotalBet").gameObject.AddComponent<TotalBetText>().player = player;
 		Txt(ui, "SplitBet").gameObject.AddComponent<SplitBetText>().player = player;
 

@@ -207,10 +207,9 @@ namespace Orion.Tests
 			Open("blackjack");
 			Assert.True(SceneManager.GetSceneByName(OtherScenes.BlackJackScene).isLoaded);
 			Assert.False(Shown("OS/Apps/blackjack/UI/Splash"));
-			// the round's cards are dealt as the game does
+			Shoe(CardData.Rank.Ten, CardData.Rank.Ten, CardData.Rank.Six, CardData.Rank.Seven);
 			Host.Tap("@BlackJack/Chips/Chip5");
-			Player player = Host.Find("@BlackJack/Player").GetComponent<Player>();
-			player.DealCard(new CardData { rank = CardData.Rank.Ten });
+			Host.Tap("@BlackJack/UI/Deal");
 
 			Host.Tap("OS/AppBar/Home");
 			Host.Wait(1);
@@ -234,16 +233,16 @@ namespace Orion.Tests
 			Unlock();
 			WalletApp.instance.ReceiveByteCoins(100, "GIFT", "");
 			Open("blackjack");
-			// the game winds the round up while the app is closed
-			Player player = Host.Find("@BlackJack/Player").GetComponent<Player>();
-			player.endingGame = true;
+			// the dealer plays and the table is swept before the app closes
+			Shoe(CardData.Rank.Ten, CardData.Rank.Ten, CardData.Rank.Six, CardData.Rank.Seven);
+			Host.Tap("@BlackJack/Chips/Chip5");
+			Host.Tap("@BlackJack/UI/Deal");
+			Host.Tap("@BlackJack/UI/Stand");
 			Host.Tap("OS/AppBar/Home");
 			Host.Wait(1);
 			Assert.True(Shown("OS/Apps/blackjack/UI/Wait"));
 			Assert.True(SmartphoneOS.instance.IsSwitchingApp());
-			player.ResetTable();
-			Host.Wait(1);
-			Assert.True(SmartphoneOS.instance.IsHome());
+			Until(() => SmartphoneOS.instance.IsHome());
 			Assert.False(Shown("OS/Apps/home/UI/Icons/blackjack/Badge"));
 		}
 	}

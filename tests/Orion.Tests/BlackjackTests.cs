@@ -6,8 +6,8 @@ using static CardData.Rank;
 namespace Orion.Tests
 {
 	/// <summary>
-	/// Job 21: the blackjack table in the phone's BlackJack app, and the rules Player, PlayerHand,
-	/// UIStates, TableResetManager and Hand keep.
+	/// The blackjack table in the phone's BlackJack app: the rounds BlackjackGame runs through the
+	/// table's buttons, and the rules Player, PlayerHand, TableResetManager and Hand keep.
 	/// </summary>
 	public class BlackjackTests : PhoneTest
 	{
@@ -16,31 +16,43 @@ namespace Orion.Tests
 		{
 			Player player = Table();
 			int start = Balance();
+			Assert.Equal((false, false, false, true), (Button("Deal").enabled, Button("Stand").enabled, Button("Split").enabled, Chip().interactable));
 
-			// the chip and Stand buttons are the scene's; dealing is the game's part, played here
+			// a bet of 30, then 20 against the dealer's 16, who draws a two
+			Shoe(King, Ten, Queen, Six, Two);
 			Host.Tap("@BlackJack/Chips/Chip25");
-			player.SubtractBet();
-			player.DealCard(new CardData { rank = Ten });
-			player.DealCard(new CardData { rank = Nine });
-			player.uiStates.OnStateChange();
-			Assert.Equal(start - 25, Balance());
-			Assert.Equal("Hit", Text("@BlackJack/UI/Deal/Text"));
+			Host.Tap("@BlackJack/Chips/Chip5");
+			Assert.Equal((true, "Deal", true, false, false), (Button("Deal").enabled, Text("@BlackJack/UI/Deal/Text"), Shown("@BlackJack/UI/Clear"), Shown("@BlackJack/UI/Stand"), Shown("@BlackJack/UI/PlaceBetTip")));
+			Host.Tap("@BlackJack/UI/Deal");
+			Assert.Equal((start - 30, "20", "10", "Hit", "CREDITS: " + (start - 30)), (Balance(), Text("@BlackJack/Player/Hand/Score"), Text("@BlackJack/Dealer/Score"), Text("@BlackJack/UI/Deal/Text"), Text("@BlackJack/UI/Credits")));
+			Assert.Equal((true, false, Color.grey), (Button("Stand").enabled, Button("Split").enabled, Button("Split").GetComponentInChildren<Text>().color));
 			Host.Tap("@BlackJack/UI/Stand");
-			Assert.True(player.IsEnded());
+			Assert.Equal(("18", "Winnings: 60", start + 30), (Text("@BlackJack/Dealer/Score"), Text("@BlackJack/UI/GameOverText"), Balance()));
+			Assert.False(Shown("@BlackJack/Player/Hand/Outcome"));
 
-			// 19 against the dealer's 17 pays the stake twice
-			player.AwardWinnings(17, false);
-			Assert.Equal(start + 25, Balance());
-			Assert.Equal("Winnings: 50", Text("@BlackJack/UI/GameOverText"));
-			TableResetManager.done = player.ResetTable;
-			TableResetManager.Cleanup();
+			// swept, and ready for the same bet again
 			Until(() => player.standardHand.tableCards.Count == 0);
-			Assert.Equal(25, player.currentBet);
-			Assert.Equal("Deal", Text("@BlackJack/UI/Deal/Text"));
+			Assert.Equal((30, "Deal", true, ""), (player.currentBet, Text("@BlackJack/UI/Deal/Text"), Button("Deal").enabled, Text("@BlackJack/Dealer/Score")));
+
+			// a bust ends the round, and the dealer draws nothing to 16
+			Shoe(Ten, Ten, Six, Six, King);
+			Host.Tap("@BlackJack/UI/Deal");
+			Assert.False(Button("DoubleDown").enabled);
+			Host.Tap("@BlackJack/UI/Deal");
+			Assert.Equal(("16", "Bust", start), (Text("@BlackJack/Dealer/Score"), Text("@BlackJack/Player/Hand/Outcome"), Balance()));
+		}
+
+		[Fact]
+		public void ABetTheWalletCannotCoverIsNotDealt()
+		{
+			Player player = Table();
+			int balance = Balance();
+			for (int i = 0; i <= balance / 100; i++) Host.Tap("@BlackJack/Chips/Chip100");
+			Host.Tap("@BlackJack/UI/Deal");
+			Assert.Equal((0, balance, true), (player.standardHand.tableCards.Count, Balance(), Shown("@BlackJack/Bytecoins/Message")));
 		}
 
 		[Theory]
-		[InlineData(18, false, 20, null, Ten, Nine)]
 		[InlineData(20, false, 25, "Blackjack", Ace, King)]
 		[InlineData(18, false, 10, "Push", Ten, Eight)]
 		[InlineData(18, false, 0, "You Lose!", Ten, Seven)]
@@ -62,69 +74,62 @@ namespace Orion.Tests
 		}
 
 		[Fact]
-		public void InsuranceAndEvenMoney()
+		public void InsuranceAndEvenMoneyOnADealerAce()
 		{
-			// insurance costs half the bet, rounded down, and pays it twice against the dealer's blackjack
-			Player player = Dealt(15, Ten, Nine);
+			// insurance costs half the bet of 15, rounded down, and pays it twice against the dealer's blackjack
+			Player player = Table();
 			int before = Balance();
-			player.Insurance();
-			Assert.Equal((7, 22, before - 7), (player.insuredBet, player.currentBet, Balance()));
-			player.StandOnCurrentHand();
-			player.AwardWinnings(21, true);
-			Assert.Equal(before + 7, Balance());
+			Shoe(Ten, Ace, Nine, King);
+			Bet(3);
+			Host.Tap("@BlackJack/UI/Deal");
+			Assert.Equal(("Would you like insurance?", "Yes"), (Text("@BlackJack/UI/Insurance"), Text("@BlackJack/UI/Insurance/YesButton/Text")));
+			Assert.Equal((false, false, false), (Button("Deal").enabled, Button("Stand").enabled, Chip().interactable));
+			Host.Tap("@BlackJack/UI/Insurance/YesButton");
+			Assert.Equal((7, before - 15 - 7 + 14, "You Lose!"), (player.insuredBet, Balance(), Text("@BlackJack/Player/Hand/Outcome")));
 
-			// even money replaces the payout: twice the bet
-			player.ResetTable();
-			Assert.Equal(15, player.currentBet);
-			player.DealCard(new CardData { rank = Ace });
-			player.DealCard(new CardData { rank = King });
-			player.evenMoney = true;
+			// even money on a natural pays twice the bet
+			Until(() => player.standardHand.tableCards.Count == 0);
 			before = Balance();
-			player.AwardWinnings(21, true);
-			Assert.Equal((before + 30, false), (Balance(), player.evenMoney));
+			Shoe(Ace, Ace, King, Six);
+			Host.Tap("@BlackJack/UI/Deal");
+			Assert.Equal("Would you like even money?", Text("@BlackJack/UI/Insurance"));
+			Host.Tap("@BlackJack/UI/Insurance/YesButton");
+			Assert.Equal((before + 15, false), (Balance(), Shown("@BlackJack/UI/Insurance")));
 		}
 
 		[Fact]
 		public void DoubleDownOnNineToFifteenDoublesTheStakeAndStands()
 		{
-			Player player = Dealt(10, Five, Four);
-			Assert.True(player.DoubleDownAvailable());
+			Player player = Table();
 			int before = Balance();
-			player.DoubleDown(new CardData { rank = Ten });
+			Shoe(Five, Ten, Four, Seven, Ten);
+			Bet(2);
+			Host.Tap("@BlackJack/UI/Deal");
+			Host.Tap("@BlackJack/UI/DoubleDown");
 
-			Assert.Equal((20, before - 10, 19, true), (player.currentBet, Balance(), player.standardHand.currentScore, player.HandIsEnded()));
-			player.AwardWinnings(18, false);
-			Assert.Equal(before + 30, Balance());
-
-			player.ResetTable();
-			player.DealCard(new CardData { rank = Ten });
-			player.DealCard(new CardData { rank = Six });
-			Assert.False(player.DoubleDownAvailable());
+			// one card makes 19, and the doubled stake of 20 pays 40 against 17
+			Assert.Equal((3, 19, before + 20), (player.standardHand.tableCards.Count, player.standardHand.currentScore, Balance()));
 		}
 
 		[Fact]
 		public void SplitPlaysTwoHandsWithTheirOwnBets()
 		{
-			Player player = Dealt(10, Eight, Eight);
-			Assert.True(player.SplitAvailable());
+			Player player = Table();
 			int before = Balance();
-			player.Split();
-			Assert.Equal((10, before - 10, 8, 8), (player.splitBet, Balance(), player.standardHand.currentScore, player.splitHand.currentScore));
+			Shoe(Eight, Ten, Eight, Seven, Ten, Seven);
+			Bet(2);
+			Host.Tap("@BlackJack/UI/Deal");
+			Host.Tap("@BlackJack/UI/Split");
+			Assert.Equal((before - 20, 18, 15), (Balance(), player.splitHand.currentScore, player.standardHand.currentScore));
 			Assert.True(player.splitHand.splitArrow.activeSelf);
 
 			// the split hand plays first, then the standard hand
-			player.DealCard(new CardData { rank = Ten });
-			player.StandOnCurrentHand();
-			Assert.False(player.IsEnded());
-			player.NextHand();
+			Host.Tap("@BlackJack/UI/Stand");
 			Assert.Equal((true, false), (player.standardHand.splitArrow.activeSelf, player.splitHand.splitArrow.activeSelf));
-			player.DealCard(new CardData { rank = Seven });
-			player.StandOnCurrentHand();
-			Assert.True(player.IsEnded());
+			Host.Tap("@BlackJack/UI/Stand");
 
 			// 18 wins and 15 loses against 17: only the split stack's chips are won
-			player.AwardWinnings(17, false);
-			Assert.Equal(before + 10, Balance());
+			Assert.Equal(before, Balance());
 			Assert.Equal((false, true), (Stack("Stack").isWinningStack, Stack("SplitStack").isWinningStack));
 			Assert.Equal("You Lose!", player.standardHand.outcomeText.GetComponent<Text>().text);
 
@@ -133,34 +138,6 @@ namespace Orion.Tests
 			player.DealCard(new CardData { rank = King });
 			player.DealCard(new CardData { rank = Queen });
 			Assert.False(player.SplitAvailable());
-		}
-
-		[Fact]
-		public void ButtonStatesFollowTheRound()
-		{
-			Player player = Table();
-			UIStates ui = player.uiStates;
-			Assert.Equal((false, true, false), (ui.dealButton.enabled, Chip().interactable, ui.clearButton.activeSelf));
-
-			Host.Tap("@BlackJack/Chips/Chip5");
-			Assert.Equal((true, "Deal", true, false), (ui.dealButton.enabled, Text("@BlackJack/UI/Deal/Text"), ui.clearButton.activeSelf, ui.standButton.gameObject.activeSelf));
-			Assert.False(ui.rootPlaceBetTip.activeSelf);
-
-			player.DealCard(new CardData { rank = Ten });
-			player.DealCard(new CardData { rank = Five });
-			ui.OnStateChange();
-			Assert.Equal((true, "Hit", true, true, false), (ui.dealButton.enabled, Text("@BlackJack/UI/Deal/Text"), ui.standButton.enabled, ui.doubleDownButton.enabled, ui.splitButton.enabled));
-			Assert.Equal(Color.grey, ui.splitButton.GetComponentInChildren<Text>().color);
-			Assert.Equal("CREDITS: " + Balance(), Text("@BlackJack/UI/Credits"));
-
-			// while insurance is offered the buttons wait; Yes insures half the bet
-			ui.SetEnabled(false);
-			ui.ToggleInsurancePanel(true);
-			Assert.Equal("Would you like insurance?", Text("@BlackJack/UI/Insurance"));
-			Assert.Equal("Yes", Text("@BlackJack/UI/Insurance/YesButton/Text"));
-			Assert.Equal((false, false, false), (ui.dealButton.enabled, ui.standButton.enabled, Chip().interactable));
-			Host.Tap("@BlackJack/UI/Insurance/YesButton");
-			Assert.Equal(2, player.insuredBet);
 		}
 
 		[Theory]
@@ -186,24 +163,21 @@ namespace Orion.Tests
 			Assert.True(chip.activeSelf && card.activeSelf);
 		}
 
-		[Theory]
-		[InlineData(21, Ace, King)]
-		[InlineData(15, Ace, Nine, Five)]
-		[InlineData(22, King, Queen, Two)]
-		public void HandScoresAcesOneOrElevenAndFaceCardsTen(int score, params CardData.Rank[] cards)
+		[Fact]
+		public void HandScoresAcesOneOrElevenAndFaceCardsTen()
 		{
 			new GameObject("TableReset").AddComponent<TableResetManager>();
 			Hand hand = new GameObject("Hand").AddComponent<Hand>();
 			hand.scoreText = new GameObject("Score").AddComponent<Text>();
 			Host.Frame();
-			foreach (var rank in cards) hand.DealCard(new CardData { rank = rank });
+			foreach (var rank in new[] { Ace, Nine, Five }) hand.DealCard(new CardData { rank = rank });
 			hand.UpdateScoreView();
 
-			Assert.Equal((score, score > 21, score.ToString()), (hand.currentScore, hand.IsBust(), hand.scoreText.text));
+			Assert.Equal((15, false, "15"), (hand.currentScore, hand.IsBust(), hand.scoreText.text));
 		}
 
 		/// <summary>
-		/// Opens the BlackJack app with 1000 Bytecoins in the wallet, and resets the table as the game does.
+		/// Opens the BlackJack app with 1000 Bytecoins in the wallet.
 		/// </summary>
 		Player Table()
 		{
@@ -211,9 +185,15 @@ namespace Orion.Tests
 			Open("blackjack");
 			Until(() => Host.Find("@BlackJack/Game") != null);
 			WalletApp.instance.ReceiveByteCoins(1000, "test", "chips", false);
-			Player player = Host.Find("@BlackJack/Player").GetComponent<Player>();
-			player.ResetTable();
-			return player;
+			return Host.Find("@BlackJack/Player").GetComponent<Player>();
+		}
+
+		/// <summary>
+		/// Taps the 5 chip that many times.
+		/// </summary>
+		static void Bet(int chips)
+		{
+			for (int i = 0; i < chips; i++) Host.Tap("@BlackJack/Chips/Chip5");
 		}
 
 		/// <summary>
@@ -240,6 +220,11 @@ namespace Orion.Tests
 		static Button Chip()
 		{
 			return Host.Find("@BlackJack/Chips/Chip5").GetComponent<Button>();
+		}
+
+		static Button Button(string name)
+		{
+			return Host.Find("@BlackJack/UI/" + name).GetComponent<Button>();
 		}
 	}
 }

@@ -149,6 +149,15 @@ namespace Orion.Tests
 		}
 
 		/// <summary>
+		/// Puts the cards on top of the blackjack table's shoe, to be dealt in this order.
+		/// </summary>
+		protected static void Shoe(params CardData.Rank[] ranks)
+		{
+			var shoe = Host.Find("@BlackJack/Game").GetComponent<BlackjackGame>().shoe;
+			for (int i = ranks.Length - 1; i >= 0; i--) shoe.Add(new CardData { rank = ranks[i] });
+		}
+
+		/// <summary>
 		/// Runs frames until the condition holds (at most five minutes of frames and 30 s of real time).
 		/// </summary>
 		protected static void Until(Func<bool> done)
