@@ -3,7 +3,5 @@
 /// </summary>
 public enum AppInput
 {
-	HOME,
-	BACK,
-	SELECT
+	BACK
 }

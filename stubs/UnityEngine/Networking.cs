@@ -139,11 +139,6 @@ namespace UnityEngine.Networking
 		public string error { get; private set; }
 		public float downloadProgress { get { return isDone ? 1 : 0; } }
 
-		public static UnityWebRequest Get(string url)
-		{
-			return new UnityWebRequest(url) { downloadHandler = new DownloadHandlerBuffer() };
-		}
-
 		public void SetRequestHeader(string name, string value)
 		{
 			_headers.Add(new KeyValuePair<string, string>(name, value));
@@ -175,12 +170,9 @@ namespace UnityEngine.Networking
 	public class DownloadHandler
 	{
 		public byte[] data { get; private set; }
-		public string text { get { return data == null ? null : Encoding.UTF8.GetString(data); } }
 
 		internal virtual void Receive(byte[] bytes, bool success) { data = bytes; }
 	}
-
-	public sealed class DownloadHandlerBuffer : DownloadHandler { }
 
 	public sealed class DownloadHandlerAssetBundle : DownloadHandler
 	{

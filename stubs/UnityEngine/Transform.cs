@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum Space { World, Self }
+	public enum Space { Self = 1 }
 
 	public class Transform : Component, IEnumerable
 	{
@@ -81,15 +81,14 @@ namespace UnityEngine
 
 	public class RectTransform : Transform
 	{
-		public enum Axis { Horizontal, Vertical }
+		public enum Axis { Vertical = 1 }
 
 		public Vector2 offsetMin;
 		public Vector2 sizeDelta;
 
 		public void SetSizeWithCurrentAnchors(Axis axis, float size)
 		{
-			if (axis == Axis.Horizontal) sizeDelta.x = size;
-			else sizeDelta.y = size;
+			sizeDelta.y = size;
 		}
 	}
 }

@@ -10,7 +10,6 @@ namespace UnityEngine.Events
 		List<Delegate> _calls = new List<Delegate>();
 
 		protected void Add(Delegate d) { _calls.Add(d); }
-		protected void Remove(Delegate d) { _calls.Remove(d); }
 
 		protected void Fire(params object[] args)
 		{
@@ -33,14 +32,12 @@ namespace UnityEngine.Events
 	public class UnityEvent : UnityEventBase
 	{
 		public void AddListener(UnityAction call) { Add(call); }
-		public void RemoveListener(UnityAction call) { Remove(call); }
 		public void Invoke() { Fire(); }
 	}
 
 	public class UnityEvent<T0> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0> call) { Add(call); }
-		public void RemoveListener(UnityAction<T0> call) { Remove(call); }
 		public void Invoke(T0 arg0) { Fire(arg0); }
 	}
 
@@ -116,7 +113,6 @@ namespace UnityEngine.UI
 		public class SliderEvent : UnityEvent<float> { }
 
 		public SliderEvent onValueChanged = new SliderEvent();
-		public float minValue = 0, maxValue = 1;
 		[SerializeField] float _value;
 
 		public float value
@@ -124,7 +120,7 @@ namespace UnityEngine.UI
 			get { return _value; }
 			set
 			{
-				value = Mathf.Clamp(value, minValue, maxValue);
+				value = Mathf.Clamp01(value);
 				if (value == _value) return;
 				_value = value;
 				onValueChanged.Invoke(value);

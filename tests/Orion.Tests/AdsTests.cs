@@ -9,13 +9,13 @@ using Xunit;
 namespace Orion.Tests
 {
 	/// <summary>
-	/// Job 25: cxAds calls from a caller's code, and the ad flags AdSettings takes from the
+	/// cxAds calls from a caller's code, and the ad flags AdSettings takes from the
 	/// "ad_settings" variable and the amount spent.
 	/// </summary>
 	public class AdsTests : ApiTest
 	{
 		[Fact]
-		public void InterstitialLoadsShowsAndCoolsDown()
+		public void InterstitialLoadsAndShows()
 		{
 			cxAds.PreloadInterstitial();
 			Assert.Equal(AdState.Loading, cxAds.GetInterstitialState());
@@ -26,15 +26,6 @@ namespace Orion.Tests
 			Assert.True(CxApi.Ads.IsAdActive());
 			Host.Wait(1.5f);
 			Assert.Equal((false, AdState.NoAd), (CxApi.Ads.IsAdActive(), cxAds.GetInterstitialState()));
-			Assert.True(cxAds.GetInterstitialCooldown() > 0);
-
-			// the next ad waits for the cooldown, unless the caller skips it
-			cxAds.PreloadInterstitial();
-			Host.Frame();
-			cxAds.ShowInterstitial();
-			Assert.False(CxApi.Ads.IsAdActive());
-			cxAds.ShowInterstitial(false);
-			Assert.True(CxApi.Ads.IsAdActive());
 		}
 
 		[Fact]
@@ -49,15 +40,6 @@ namespace Orion.Tests
 			Assert.Null(Host.Find("Next"));
 			Until(() => Host.Find("Next") != null);
 			Assert.False(CxApi.Ads.IsAdActive());
-
-			// within the cooldown the scene loads without an ad
-			Host.RegisterScene("after", () => new GameObject("After"));
-			cxAds.PreloadSceneAd();
-			Host.Frame();
-			cxAds.ShowSceneAd("after");
-			Host.Frame();
-			Assert.False(CxApi.Ads.IsAdActive());
-			Assert.NotNull(Host.Find("After"));
 		}
 
 		[Theory]

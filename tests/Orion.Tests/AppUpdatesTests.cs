@@ -14,7 +14,7 @@ using Xunit;
 namespace Orion.Tests
 {
 	/// <summary>
-	/// Job 26: online settings read from the build profile's address, the version compared with the
+	/// Online settings read from the build profile's address, the version compared with the
 	/// app's (1.0.0), the checker's events and interval, the store page.
 	/// </summary>
 	public class AppUpdatesTests : ApiTest

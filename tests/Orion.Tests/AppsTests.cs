@@ -7,7 +7,7 @@ using Xunit;
 namespace Orion.Tests
 {
 	/// <summary>
-	/// Jobs 12-17: the news, settings, mining, slots, word game and BlackJack apps of the phone.
+	/// The news, settings, mining, slots, word game and BlackJack apps of the phone.
 	/// </summary>
 	public class AppsTests : PhoneTest
 	{

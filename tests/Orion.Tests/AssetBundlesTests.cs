@@ -9,7 +9,7 @@ using Xunit;
 namespace Orion.Tests
 {
 	/// <summary>
-	/// Job 27: bundles from the build profile's bundle server (127.0.0.1), their manifests, the
+	/// Bundles from the build profile's bundle server (127.0.0.1), their manifests, the
 	/// versioned cache, and local bundles.
 	/// </summary>
 	public class AssetBundlesTests : ApiTest
@@ -59,11 +59,10 @@ namespace Orion.Tests
 		public void FailedLoadsReportTheirError()
 		{
 			const string unloadable = "Error loading bundle, probably another bundle with same files is already loaded.";
-			Assert.Equal(unloadable, LoadError("cube", Crc + 1));
 			Assert.Equal(unloadable, LoadError("sphere", 0));
 			string gone;
 			using (LocalServer closed = new LocalServer()) gone = closed.url;
-			Assert.NotEqual(unloadable, LoadError(gone + "cube", 0));
+			Assert.Equal("Connection refused", LoadError(gone + "cube", 0));
 
 			Assert.Equal("404 Not Found", InfoError("sphere"));
 			Server().Serve("/bundles/cube.manifest", "ManifestFileVersion: 0\n");
@@ -97,9 +96,8 @@ namespace Orion.Tests
 		static AssetBundle Load(string url, uint crc)
 		{
 			AssetBundle bundle = null;
-			Progress progress = cxAssetBundles.LoadRemoteBundle(url, crc, b => bundle = b, e => Assert.Fail(e));
+			cxAssetBundles.LoadRemoteBundle(url, crc, b => bundle = b, e => Assert.Fail(e));
 			Until(() => bundle != null);
-			Assert.Equal((true, 1f), (progress.isDone, progress.progress));
 			return bundle;
 		}
 

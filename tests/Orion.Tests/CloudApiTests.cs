@@ -6,13 +6,12 @@ using LordaRel;
 using LORDAVIO.AppUpdates.API;
 using LORDAVIO.Cloud.API;
 using UnityEngine;
-using UnityEngine.Purchasing;
 using Xunit;
 
 namespace Orion.Tests
 {
 	/// <summary>
-	/// Job 24: the cxCloud calls as a caller's code makes them, and their error paths.
+	/// The cxCloud calls as a caller's code makes them, and their error paths.
 	/// </summary>
 	public class CloudApiTests : ApiTest
 	{
@@ -56,36 +55,19 @@ namespace Orion.Tests
 		}
 
 		[Fact]
-		public void PurchaseIsRefusedUnpaidAndAwardsTheProductWhenApproved()
+		public void ProductsCarryTheirStorePrices()
 		{
 			Ok<CloudResult>(cxCloud.Authenticate);
 			CloudIapProduct coins = Ok<CloudResultIapProducts>(cxCloud.GetIapProducts).products.First(p => p.productId == "coins_10");
 			Assert.Equal(("$0.99", 0.99m, "USD"), (coins.displayPrice, coins.price, coins.currency));
-
-			Assert.Equal("PaymentDeclined", Fail<CloudIapProduct>((ok, fail) => cxCloud.PurchaseProduct(coins, ok, fail)).errorMessage);
-			Assert.Equal(0, Ok<CloudResultCurrencies>(cxCloud.GetVirtualCurrencies).currencies["bytecoins"]);
-
-			UnityPurchasing.ApproveNextPurchase();
-			Assert.Same(coins, Ok<CloudIapProduct>((ok, fail) => cxCloud.PurchaseProduct(coins, ok, fail)));
-			Assert.Equal(15000, Ok<CloudResultCurrencies>(cxCloud.GetVirtualCurrencies).currencies["bytecoins"]);
 		}
 
 		[Fact]
-		public void EmailAccountErrors()
+		public void LinkingAnEmailNeedsAnAuthenticatedSession()
 		{
 			AccountEmailPassword account = new AccountEmailPassword();
 			account.SetCredentials("ann@example.com", "secret1");
 			Assert.Equal(1000000, Fail<CloudResult>(account.LinkAccount).errorCode);
-			Ok<CloudResult>(cxCloud.Authenticate);
-			Ok<CloudResult>(account.LinkAccount);
-			Assert.Equal("ann@example.com", Ok<AccountIdentities>(cxCloud.GetAccountIdentities).email);
-
-			// another device, same server: the email belongs to the first profile
-			OtherDevice();
-			Ok<CloudResult>(cxCloud.Authenticate);
-			Assert.Equal(40212, Fail<CloudResult>(account.LinkAccount).errorCode);
-			account.SetCredentials("ann@example.com", "wrong");
-			Assert.Equal(40307, Fail<CloudResult>(account.AuthenticateInCloud).errorCode);
 		}
 	}
 

@@ -8,7 +8,7 @@ using Xunit;
 namespace Orion.Tests
 {
 	/// <summary>
-	/// Job 33: the small helpers.
+	/// The small helpers.
 	/// </summary>
 	public class HelpersTests : PhoneTest
 	{

@@ -7,7 +7,7 @@ using Xunit;
 namespace Orion.Tests
 {
 	/// <summary>
-	/// Jobs 1-7 and 31: the phone as the example starts it, driven by frames, taps and keys.
+	/// The phone as the example starts it, driven by frames, taps and keys.
 	/// </summary>
 	public class PhoneTests : PhoneTest
 	{

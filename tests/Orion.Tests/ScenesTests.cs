@@ -7,8 +7,8 @@ using Xunit;
 namespace Orion.Tests
 {
 	/// <summary>
-	/// Jobs 23, 26 (the main menu's update check), 30 and 32: the account, main menu and version
-	/// error scenes as the example builds them.
+	/// The account, main menu (with its update check) and version error scenes as the example
+	/// builds them.
 	/// </summary>
 	public class ScenesTests : PhoneTest
 	{

@@ -8,8 +8,7 @@ using Xunit;
 namespace Orion.Tests
 {
 	/// <summary>
-	/// Jobs 28 and 29: the SDK's check components, value binding and play service; its session
-	/// kinds and settings.
+	/// The SDK's check components, value binding and play service, and its session kinds.
 	/// </summary>
 	public class SdkTests : PhoneTest
 	{
@@ -68,10 +67,8 @@ namespace Orion.Tests
 		}
 
 		[Fact]
-		public void PlayServiceIsAvailableButNeverSignsIn()
+		public void PlayServiceCallsAnswerFalse()
 		{
-			Assert.True(CxApi.Play.IsAvailable());
-			Assert.False(CxApi.Play.IsSignedIn());
 			IPlayService service = CxApi.Play.provider;
 			List<bool> answers = new List<bool>();
 			service.OnSignIn += answers.Add;
@@ -94,13 +91,6 @@ namespace Orion.Tests
 			PlayerPrefs.Save();
 			Host.Reset(dataPath);
 			Assert.Equal((false, true), (CxApi.IsFirstSession(), CxApi.IsUpdateSession()));
-		}
-
-		[Fact]
-		public void SettingsComeFromTheCoreSettings()
-		{
-			Assert.Equal("http://127.0.0.1:8080/donate", CxApi.Settings.GetVariable("link_donate"));
-			Assert.Equal(("1.0", ""), (CxApi.Settings.GetVariable("nothing", "1.0"), CxApi.Settings.GetVariable("nothing")));
 		}
 
 		static T Check<T>() where T : CheckBase

@@ -7,8 +7,8 @@ using Xunit;
 namespace Orion.Tests
 {
 	/// <summary>
-	/// Job 18 (and 19/20 where the phone runs them): the example's two chapters on the phone. Flow
-	/// waits follow the device's clock, so these tests scale them down and sleep a little.
+	/// The example's two chapters on the phone, with the tasks they run and the blackboards they save.
+	/// Flow waits follow the device's clock, so these tests scale them down and sleep a little.
 	/// </summary>
 	public class StoryFlowTests : PhoneTest
 	{
@@ -74,6 +74,9 @@ namespace Orion.Tests
 			Unlock();
 			Assert.True(Flow.GetRemainingFlowWait() > 4);
 			Chapter(1).variables["bytecoins"].value = 42;
+			Chapter(1).variables["contact"].value = Host.Find("GameFlow/Actors/Viktor");
+			Chapter(1).variables["share"].value = 0.25f;
+			Flow.globalVariables.variables["ending"].value = "closed";
 			Open("contacts");
 			Thread.Sleep(1000);
 
@@ -82,8 +85,9 @@ namespace Orion.Tests
 			Assert.False(Shown("OS/Notification"));
 			Assert.Equal("Mia", Text("OS/Apps/contacts/UI/List"));
 			Assert.Equal(42, Chapter(1).variables["bytecoins"].value);
-			Assert.Same(Host.Find("GameFlow/Actors/Mia"), Chapter(1).variables["contact"].value);
-			Assert.Equal(0.5f, Chapter(1).variables["share"].value);
+			Assert.Same(Host.Find("GameFlow/Actors/Viktor"), Chapter(1).variables["contact"].value);
+			Assert.Equal(0.25f, Chapter(1).variables["share"].value);
+			Assert.Equal("closed", Flow.globalVariables.variables["ending"].value);
 		}
 	}
 }

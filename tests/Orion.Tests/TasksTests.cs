@@ -7,8 +7,7 @@ using Xunit;
 namespace Orion.Tests
 {
 	/// <summary>
-	/// Jobs 19 and 20: the ORION tasks' failing branches (the chapters run their other branches),
-	/// and the blackboards saved with the story flow.
+	/// The ORION tasks' failing branches (the chapters run their other branches).
 	/// </summary>
 	public class TasksTests : PhoneTest
 	{
@@ -52,25 +51,6 @@ namespace Orion.Tests
 			// a contract needs a payer other than its payee
 			Assert.Equal(Status.Failure, Run(new SetContract { contractId = "loan", payer = "@me", amount = 100 }, mia));
 			Assert.Equal(Status.Success, Run(new SetContract { contractId = "loan", payer = "Mia", amount = 100 }, mia));
-		}
-
-		[Fact]
-		public void BlackboardsSurviveASaveAndRestart()
-		{
-			Unlock();
-			Blackboard chapter = Host.Find("GameFlow/Chapters/Chapter1").GetComponent<Blackboard>();
-			chapter.variables["contact"].value = Host.Find("GameFlow/Actors/Viktor");
-			chapter.variables["bytecoins"].value = 42;
-			chapter.variables["share"].value = 0.25f;
-			Host.Find("GameFlow").GetComponent<GameFlowManager>().globalVariables.variables["ending"].value = "closed";
-			Host.Pause();
-
-			Reboot();
-			chapter = Host.Find("GameFlow/Chapters/Chapter1").GetComponent<Blackboard>();
-			Assert.Same(Host.Find("GameFlow/Actors/Viktor"), chapter.variables["contact"].value);
-			Assert.Equal<object>(42, chapter.variables["bytecoins"].value);
-			Assert.Equal<object>(0.25f, chapter.variables["share"].value);
-			Assert.Equal("closed", Host.Find("GameFlow").GetComponent<GameFlowManager>().globalVariables.variables["ending"].value);
 		}
 
 		/// <summary>

@@ -6,8 +6,8 @@ using Xunit;
 namespace Orion.Tests
 {
 	/// <summary>
-	/// Jobs 8-11 and 22: the wallet's balance, shop, smart contracts and cloud gift, and the Bytecoins
-	/// badge of the games.
+	/// The wallet's balance, shop, smart contracts and cloud gift, and the Bytecoins badge of the
+	/// games.
 	/// </summary>
 	public class WalletTests : PhoneTest
 	{

@@ -20,7 +20,7 @@ namespace UnityEngine.Purchasing
 
 	public enum PurchaseFailureReason { PaymentDeclined, ProductUnavailable }
 
-	public enum PurchaseProcessingResult { Complete, Pending }
+	public enum PurchaseProcessingResult { Pending = 1 }
 
 	public interface IPurchasingModule { }
 
