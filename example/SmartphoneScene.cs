@@ -210,6 +210,8 @@ public static class SmartphoneScene
 		m.prefabAppSpace = prefab.gameObject;
 		BallBlaster.GameManager game = prefab.gameObject.AddComponent<BallBlaster.GameManager>();
 		Btn(prefab, "Shoot", game.Shoot);
+		Btn(prefab, "Power", game.UpgradePower);
+		Btn(prefab, "Speed", game.UpgradeSpeed);
 		Btn(prefab, "End", game.EndRound);
 
 		Transform rewards = Ui(ui, "GameOver");

@@ -20,6 +20,7 @@ public class OrionCloud : MonoBehaviour
     public List<CloudIapProduct> products;
 
     private bool _loadingProducts = false;
+    private long _restoredTimestamp = 0;
     private static OrionCloud _instance;
 
     void Awake()
@@ -50,7 +51,9 @@ public class OrionCloud : MonoBehaviour
 
     /// <summary>
     /// Stores the bundle unless the server holds a newer one (by timestamp), which is answered as
-    /// a restore instead. forceClientOverride stores the bundle whatever the server holds.
+    /// a restore instead. A restored save counts as this phone's own from then on, as its cache
+    /// is stamped with this device's clock. forceClientOverride stores the bundle whatever the
+    /// server holds.
     /// </summary>
     public void Sync(SmartphoneOS.SYNC_DATA_BUNDLE bundle, System.Action<SmartphoneOS.SYNC_RESULT> completed, bool forceClientOverride)
     {
@@ -68,8 +71,9 @@ public class OrionCloud : MonoBehaviour
             {
                 SmartphoneOS.SYNC_DATA_BUNDLE serverBundle = new SmartphoneOS.SYNC_DATA_BUNDLE();
                 serverBundle.ImportJson(server.result);
-                if (serverBundle.timestamp > bundle.timestamp)
+                if (serverBundle.timestamp > bundle.timestamp && serverBundle.timestamp != _restoredTimestamp)
                 {
+                    _restoredTimestamp = serverBundle.timestamp;
                     completed(SyncResult(SmartphoneOS.SyncStatus.SyncServerRestore, serverBundle));
                     return;
                 }

@@ -34,6 +34,7 @@ public class UserAccountSceneManager : MonoBehaviour
     public Text txtToast;
 
     private OrionCloud _oc;
+    private Coroutine _toastTimer;
 
     public static bool welcome = false;
 
@@ -251,7 +252,11 @@ public class UserAccountSceneManager : MonoBehaviour
     {
         txtToast.text = msg;
         txtToast.color = success ? Color.green : Color.red;
-        StartCoroutine(_ToastTimer(time));
+        if (_toastTimer != null)
+        {
+            StopCoroutine(_toastTimer);
+        }
+        _toastTimer = StartCoroutine(_ToastTimer(time));
     }
 
     IEnumerator _ToastTimer(float t)

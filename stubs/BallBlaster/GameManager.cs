@@ -1,5 +1,6 @@
 // Stands in for the BallBlaster mini-game: plain, a round starts on Start, each shot scores the
-// mining app's shoot power, and the end of the round reports a better score.
+// mining app's shoot power, and the end of the round reports a better score. The upgrades raise
+// the shoot power by one and the shoot speed by one step (0.1) and report them to the app.
 using UnityEngine;
 
 namespace BallBlaster
@@ -21,6 +22,16 @@ namespace BallBlaster
 			{
 				Score += BytecoinMiningApp.instance.GetState().p;
 			}
+		}
+
+		public void UpgradePower()
+		{
+			BytecoinMiningApp.instance.SetShootPower(BytecoinMiningApp.instance.GetState().p + 1);
+		}
+
+		public void UpgradeSpeed()
+		{
+			BytecoinMiningApp.instance.SetShootSpeed(BytecoinMiningApp.instance.GetState().s + 0.1f);
 		}
 
 		public void EndRound()

@@ -3,7 +3,8 @@
 // attributes, singletons, currencies, statistics and email identity; global entities; leaderboards;
 // global statistics). Its catalogue (products, XP levels, currencies) is catalogue.json next to the
 // program. Reason codes: 40304 no session, 40208 no such identity, 40307 wrong password, 40212 email
-// attached to another profile; 40332 (not found) and 40601 (receipt refused) are this stand-in's own.
+// attached to another profile; 40001 (unreadable JSON), 40332 (not found) and 40601 (receipt refused)
+// are this stand-in's own.
 using System;
 using System.IO;
 using System.Linq;
@@ -14,6 +15,7 @@ namespace BrainCloud
 {
 	internal class BrainCloudError : Exception
 	{
+		internal const int BAD_REQUEST = 40001;
 		internal const int MISSING_IDENTITY = 40208;
 		internal const int EMAIL_TAKEN = 40212;
 		internal const int NO_SESSION = 40304;

@@ -38,9 +38,14 @@ namespace BrainCloud
 		public BrainCloudIdentity IdentityService { get; private set; }
 		public BrainCloudAppStore AppStoreService { get; private set; }
 
-		public void Init()
+		void Awake()
 		{
 			Client = new BrainCloudClient(this);
+		}
+
+		public void Init()
+		{
+			Client.initialized = true;
 			VirtualCurrencyService = new BrainCloudVirtualCurrency { _w = this };
 			PlayerStateService = new BrainCloudPlayerState { _w = this };
 			EntityService = new BrainCloudEntity { _w = this };
@@ -148,8 +153,9 @@ namespace BrainCloud
 					BrainCloudServer.Save();
 					response = data == null ? string.Empty : new JObject { ["data"] = data, ["status"] = 200 }.ToString(Formatting.None);
 				}
-				catch (BrainCloudError e)
+				catch (Exception ex) when (ex is BrainCloudError || ex is JsonException)
 				{
+					BrainCloudError e = ex as BrainCloudError ?? new BrainCloudError(BrainCloudError.BAD_REQUEST, ex.Message);
 					string json = new JObject { ["status"] = e.status, ["reason_code"] = e.reasonCode, ["status_message"] = e.Message }.ToString(Formatting.None);
 					if (failure != null) failure(e.status, e.reasonCode, json, cbObject);
 					return;
@@ -162,6 +168,7 @@ namespace BrainCloud
 	public class BrainCloudClient
 	{
 		private BrainCloudWrapper _w;
+		internal bool initialized;
 
 		public BrainCloudAuthentication AuthenticationService { get; private set; }
 
@@ -173,7 +180,7 @@ namespace BrainCloud
 
 		public bool IsInitialized()
 		{
-			return true;
+			return initialized;
 		}
 
 		public bool IsAuthenticated()

@@ -252,6 +252,12 @@ namespace UnityEngine
 			return c;
 		}
 
+		public void StopCoroutine(Coroutine routine)
+		{
+			routine.done = true;
+			Engine.coroutines.Remove(routine);
+		}
+
 		public void Invoke(string methodName, float time)
 		{
 			Engine.invokes.Add(new KeyValuePair<MonoBehaviour, KeyValuePair<string, float>>(this, new KeyValuePair<string, float>(methodName, Time.time + time)));

@@ -140,11 +140,13 @@ namespace Orion.Tests
 		}
 
 		[Fact]
-		public void MiningHoldsTheSaveMidRoundAndKeepsTheBestScore()
+		public void MiningHoldsTheSaveMidRoundAndKeepsTheBestScoreAndUpgrades()
 		{
 			Unlock();
 			Open("mining");
 			const string game = "OS/Apps/mining/UI/Space/MiningGame(Clone)";
+			Host.Tap(game + "/Power");
+			Host.Tap(game + "/Speed");
 			Host.Tap(game + "/Shoot");
 			Host.Tap(game + "/Shoot");
 			WalletApp.instance.ReceiveByteCoins(4321, "GIFT", "");
@@ -153,10 +155,11 @@ namespace Orion.Tests
 			Host.Tap(game + "/End");
 			Host.Wait(31);
 			Assert.Contains("\\\"bc\\\":4321", CachedSave());
-			Assert.Contains("\\\"bs\\\":2", CachedSave());
+			Assert.Contains("\\\"bs\\\":4", CachedSave());
 
 			Reboot();
-			Assert.Equal(2, App<BytecoinMiningApp>("mining").GetState().bs);
+			BytecoinMiningApp.MINERGAME_STATE state = App<BytecoinMiningApp>("mining").GetState();
+			Assert.Equal((4, 2, 0.2f), (state.bs, state.p, state.s));
 		}
 
 		[Fact]

@@ -56,6 +56,19 @@ namespace Orion.Tests
 		}
 
 		[Fact]
+		public void AnUnreadableScriptCallFailsAndTheOtherCallsOfItsFrameStillAnswer()
+		{
+			Ok<CloudResult>(cxCloud.Authenticate);
+			CloudResult error = null;
+			CloudResultKeyPairs attributes = null;
+			// a C# bool goes out as True, which is not JSON
+			cxCloud.RunServerScript("daily", new Dictionary<string, object> { { "double", true } }, null, e => error = e);
+			cxCloud.GetUserAttributes(r => attributes = r, null);
+			Until(() => error != null && attributes != null);
+			Assert.Equal(40001, error.errorCode);
+		}
+
+		[Fact]
 		public void PurchaseIsRefusedUnpaidAndAwardsTheProductWhenApproved()
 		{
 			Ok<CloudResult>(cxCloud.Authenticate);

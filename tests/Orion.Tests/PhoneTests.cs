@@ -1,5 +1,7 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using Assets.SimpleAndroidNotifications;
+using LORDAVIO.Cloud.API;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -200,7 +202,7 @@ namespace Orion.Tests
 		}
 
 		[Fact]
-		public void ANewerServerSaveIsRestoredAndThePhoneReloads()
+		public void ANewerServerSaveIsRestoredOnceAndThePhoneReloads()
 		{
 			Unlock();
 			WalletApp.instance.ReceiveByteCoins(4321, "GIFT", "");
@@ -208,6 +210,11 @@ namespace Orion.Tests
 			Host.Tap("OS/Apps/settings/UI/Main/PowerOff");
 			Host.Tap("OS/Apps/settings/UI/Exit/PowerOff");
 			Host.Wait(2);
+			// stamped as by a device whose clock runs 10 minutes ahead
+			SmartphoneOS.SYNC_DATA_BUNDLE ahead = new SmartphoneOS.SYNC_DATA_BUNDLE();
+			ahead.ImportJson(ServerSave());
+			ahead.timestamp += 600000;
+			cxCloud.UpdateUserSingeltonData("orion_sync", ahead.ExportJson(), null, null);
 			Assert.Contains("\\\"bc\\\":4321", ServerSave());
 
 			// the local save is dropped, as a sign-in to another device's account does
@@ -215,7 +222,9 @@ namespace Orion.Tests
 			Host.Reset(dataPath);
 			Host.Start(SmartphoneScene.Name);
 			Host.Wait(2);
-			Assert.True(Logged("DATA: Sync completed (SyncServerRestore)"));
+			// the restored save is this phone's own: the next sync commits it
+			Assert.Equal(new[] { "SyncCommit", "SyncCommit", "SyncServerRestore", "SyncCommit" },
+				Regex.Matches(log.ToString(), @"Sync completed \((\w+)\)").Select(m => m.Groups[1].Value));
 			Host.Slide("OS/Unlock/Slider", 1);
 			Host.Wait(0.5f);
 			Open("wallet");

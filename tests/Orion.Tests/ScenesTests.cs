@@ -51,7 +51,10 @@ namespace Orion.Tests
 			Host.Start(OtherScenes.UserAccount);
 			Register("player@example.com", "abc", "abc");
 			Assert.Equal("Password must be at least 4 characters", Text("Account/Toast"));
+			Host.Wait(3);
 			Register("player@example.com", "secret", "secreT");
+			// the first toast's time is up, not this one's
+			Host.Wait(1.5f);
 			Assert.Equal("Passwords do not match", Text("Account/Toast"));
 			Register("", "secret", "secret");
 			Assert.Equal("Please enter a valid email address", Text("Account/Toast"));
