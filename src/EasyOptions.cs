@@ -47,6 +47,8 @@ public class EasyOptions : MonoBehaviour
 
 	void Update()
 	{
+		// Awake set nothing up without the consent manager.
+		if (!privacyManager) return;
 		if (rootMainUI)
 		{
 			// The main UI is hidden while either the options panel or the privacy UI is showing.

@@ -89,7 +89,9 @@ public class GameFlowManager : MonoBehaviour {
             int iChapterNum = _chapter.transform.GetSiblingIndex();
             timeScaleValue = CxApi.Settings.GetVariable("app_timescale_" + iChapterNum, "");
             if(!string.IsNullOrEmpty(timeScaleValue)) {
-                float.TryParse(timeScaleValue, out timeScale);
+                if(!float.TryParse(timeScaleValue, out timeScale)) {
+                    timeScale = 1f;
+                }
             }
         }
 
@@ -148,8 +150,8 @@ public class GameFlowManager : MonoBehaviour {
     }
 
     /// <summary>
-    /// When the tracked node stops running, progress rises once per running node found. If none
-    /// runs yet, the check repeats next frame.
+    /// When the tracked node stops running, progress rises once and the last running node found
+    /// is tracked. If none runs yet, the check repeats next frame.
     /// </summary>
     void UpdateCurrentNode()
     {
@@ -160,8 +162,10 @@ public class GameFlowManager : MonoBehaviour {
                 foreach (Node node in _chapter.graph.allNodes) {
                     if(node.status == Status.Running) {
                         _currentNode = node;
-                        OnSectionComplete(finishedNode);
                     }
+                }
+                if (_currentNode != finishedNode) {
+                    OnSectionComplete(finishedNode);
                 }
             }
         }

@@ -72,6 +72,7 @@ public class Player : MonoBehaviour
 
         foreach (var hand in hands)
         {
+            int winningsBefore = totalWinnings;
             // As long as the hand ended not busted the player can win
             if (hand.IsEnded() && !hand.IsBust())
             {
@@ -93,12 +94,11 @@ public class Player : MonoBehaviour
             foreach (var stack in chipManager.stacks)
             {
                 // Split stacks follow splitHand and all other stacks follow the standard hand. The
-                // flag reads the running total, so on the split pass it also counts what the
-                // standard hand already won.
+                // flag reads what this hand added to the total.
                 if ((stack.isSplitBetStack && hand == splitHand) || (!stack.isSplitBetStack && hand != splitHand))
                 {
                     // Only reward won chips if player won
-                    stack.isWinningStack = totalWinnings > 0;
+                    stack.isWinningStack = totalWinnings > winningsBefore;
                 }
             }
         }

@@ -88,8 +88,8 @@ public class SmartphoneOS : MonoBehaviour
                 // must be unique ignoring case.
                 _appsIndex.Add(cApp.appid.ToLower(), cApp);
                 _apps.Add(cApp);
+                cApp.gameObject.SetActive(true);
             }
-            cApp.gameObject.SetActive(true);
         }
 
         foreach (var o in _apps)
@@ -864,6 +864,8 @@ public class SmartphoneOS : MonoBehaviour
         SYNC_DATA_BUNDLE cache = ReadCache();
         if (cache != null)
         {
+            // Only the startup read replaces the live usage counters with the cached ones.
+            _appsUsage = cache.appUsage;
             ImportAppState(cache);
         }
         _sync_pending = true;
@@ -985,8 +987,6 @@ public class SmartphoneOS : MonoBehaviour
         {
             SYNC_DATA_BUNDLE bundle = new SYNC_DATA_BUNDLE();
             bundle.ImportJson(jcache);
-            // Reading the cache replaces the live usage counters with the cached ones.
-            _appsUsage = bundle.appUsage;
             // caching chapter progress
             ObscuredPrefs.SetLong(GetLocalStorageSlot() + "_cc", bundle.gameFlowData.chapter);
             ObscuredPrefs.Save();

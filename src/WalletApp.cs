@@ -640,6 +640,11 @@ public class WalletApp : SmartphoneApp
 		if (_state.contracts.ContainsKey(contractId))
 		{
 			SmartContractInfo sci = _state.contracts[contractId];
+			if (sci.payerId == "@me" && (int)(payment * sci.share) > _byteCoins)
+			{
+				// SpendByteCoins would refuse the share, so the contract stays unpaid.
+				return;
+			}
 
 			// The full payment counts toward amountPaid before the share is applied.
 			sci.amountPaid += payment;

@@ -21,7 +21,7 @@ namespace Mirelix {
         /// <summary>
         /// Win prefab used when current icon has been selected in win move (if null win prefab selected from default win prefabs)
         /// </summary>
-        private GameObject winPrefab = null;
+        public GameObject winPrefab = null;
         /// <summary>
         /// Is this icon could be presented as wild icon. If it is not - it is a simple brick, instead
         /// </summary>

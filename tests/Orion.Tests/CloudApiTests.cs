@@ -40,8 +40,8 @@ namespace Orion.Tests
 			CloudLeaderboardItem top = Ok<CloudResultLeaderboard>((ok, fail) => cxCloud.GetLeaderboardList("best", 0, 9, ok, fail)).leaderboard.Single();
 			Assert.Equal((70L, 1, me, "{\"n\":1}"), (top.score, top.rank, top.owner, top.data));
 
-			string script = Ok<CloudResult>((ok, fail) => cxCloud.RunServerScript("grant", new Dictionary<string, object> { { "coins", 5 }, { "to", "me" } }, ok, fail)).jsonData;
-			Assert.Contains("\"response\":{\"coins\":5,\"to\":\"me\"}", script);
+			string script = Ok<CloudResult>((ok, fail) => cxCloud.RunServerScript("grant", new Dictionary<string, object> { { "coins", 5 }, { "to", "me \"too\"" }, { "double", true } }, ok, fail)).jsonData;
+			Assert.Contains("\"response\":{\"coins\":5,\"to\":\"me \\\"too\\\"\",\"double\":true}", script);
 			Ok<CloudResult>((ok, fail) => cxCloud.IncrementUserStat("wins", ok, fail));
 			Assert.Equal(2, Ok<CloudResult>((ok, fail) => cxCloud.IncrementUserStat("wins", ok, fail)).resultValue);
 			Assert.Equal(1, Ok<CloudResult>((ok, fail) => cxCloud.IncrementGlobalStat("rounds", ok, fail)).resultValue);
@@ -55,13 +55,12 @@ namespace Orion.Tests
 		}
 
 		[Fact]
-		public void AnUnreadableScriptCallFailsAndTheOtherCallsOfItsFrameStillAnswer()
+		public void AnUnreadableRequestFailsAndTheOtherCallsOfItsFrameStillAnswer()
 		{
 			Ok<CloudResult>(cxCloud.Authenticate);
 			CloudResult error = null;
 			CloudResultKeyPairs attributes = null;
-			// a C# bool goes out as True, which is not JSON
-			cxCloud.RunServerScript("daily", new Dictionary<string, object> { { "double", true } }, null, e => error = e);
+			cxCloud.CreateGlobalData("tip", "not json", null, e => error = e);
 			cxCloud.GetUserAttributes(r => attributes = r, null);
 			Until(() => error != null && attributes != null);
 			Assert.Equal(40001, error.errorCode);

@@ -16,6 +16,8 @@ namespace Orion.Tests
 		[Fact]
 		public void BootSyncsThenTheLockScreenSlidesOpenToHome()
 		{
+			// a child of the apps root that is no app is passed over
+			Host.RegisterScene(SmartphoneScene.Name, () => { SmartphoneScene.Build(); new GameObject("Divider").transform.SetParent(Host.Find("OS/Apps").transform); });
 			Host.Start(SmartphoneScene.Name);
 			Assert.Equal("Starting up...", Text("OS/Boot"));
 			Assert.False(Shown("OS/Unlock"));

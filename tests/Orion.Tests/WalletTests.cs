@@ -161,6 +161,9 @@ namespace Orion.Tests
 			w.CreateSmartContract("out", "@me", "Viktor", "Out", 5000, 0.5f);
 			w.ProcessSmartContractPayment("out", 999);
 			Assert.Equal(1, w.GetBalance());
+			// a share the balance can't cover pays nothing toward the contract
+			w.ProcessSmartContractPayment("out", 5000);
+			Assert.False(w.IsSmartContractPaid("out"));
 		}
 
 		[Fact]

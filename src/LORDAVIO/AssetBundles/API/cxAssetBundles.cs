@@ -202,7 +202,9 @@ namespace LORDAVIO.AssetBundles.API
         {
             string crc = string.Empty;
             int start = manifest.IndexOf("CRC:");
-            if (start >= -1) start += "CRC:".Length;
+            // Without the key the result is empty, which the caller reports as a failed parse.
+            if (start == -1) return crc;
+            start += "CRC:".Length;
             int end = start;
             // The scan stops at the first character that is neither a space nor a digit. For "CRC:
             // 1234\n" the result is " 1234", and uint.Parse accepts the leading space.
@@ -219,7 +221,8 @@ namespace LORDAVIO.AssetBundles.API
 			
 			string version = string.Empty;
 			int start = manifest.IndexOf("serializedVersion:");
-			if (start >= -1) start += "serializedVersion:".Length;
+			if (start == -1) return version;
+			start += "serializedVersion:".Length;
 			int end = start;
 			// Same scan as ParseCRC: only spaces and ASCII digits after the key are kept.
 			for (; end < manifest.Length && (manifest[end] == ' ' || IsNumeric(manifest[end])); ++end) {}
@@ -241,7 +244,8 @@ namespace LORDAVIO.AssetBundles.API
 			// The leading space keeps the search from matching inside keys whose names end in
 			// "Hash:". IndexOf returns the first match in the manifest.
 			int start = manifest.IndexOf(" Hash:");
-			if( start >= -1 ) start += " Hash:".Length;
+			if( start == -1 ) return hash;
+			start += " Hash:".Length;
 			int end = start;
 			for( ; end < manifest.Length && (manifest[end]==' ' || manifest [end] != '\n'); ++end) {}
 			return manifest.Substring (start, end - start);

@@ -726,9 +726,9 @@ namespace LORDAVIO.Cloud.API {
 
         static string GetParameterValue(object value)
         {
-            if(value is string)
+            if(value is string || value is bool)
             {
-                return "\"" + value + "\"";
+                return JsonFx.Json.JsonWriter.Serialize(value);
             }
             return value.ToString();
         }     
