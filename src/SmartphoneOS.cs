@@ -35,7 +35,7 @@ public class SmartphoneOS : MonoBehaviour
     public Transform rootUnlock;
     public Slider unlockSlider;
 
-    [Header(("Sounds"))]
+    [Header("Sounds")]
     public AudioClip launchSound;
     public AudioClip unlockSound;
 
@@ -623,24 +623,24 @@ public class SmartphoneOS : MonoBehaviour
     }
 
     /// <summary>
-    /// speed is the duration in seconds. Scales up from zero to the current scale, which zoom_down
-    /// leaves at one. Mathf.Lerp clamps t, so the last frame lands exactly on full scale.
+    /// Scales up over duration seconds from zero to the current scale, which zoom_down leaves
+    /// at one. Mathf.Lerp clamps t, so the last frame lands exactly on full scale.
     /// </summary>
-    protected IEnumerator zoom_up_transform(RectTransform r_trans, float speed = 0.2f)
+    protected IEnumerator zoom_up_transform(RectTransform r_trans, float duration = 0.2f)
     {
         if (r_trans)
         {
             Vector3 new_scale = r_trans.localScale;
 
-            float start = 0.0f;
-            while(start < speed)
+            float elapsed = 0.0f;
+            while(elapsed < duration)
             {
-                start += Time.deltaTime;
+                elapsed += Time.deltaTime;
 
                 r_trans.localScale = new Vector3(
-                    Mathf.Lerp(0, new_scale.x, start/speed),
-                    Mathf.Lerp(0, new_scale.y, start/speed),
-                    Mathf.Lerp(0, new_scale.z, start/speed));
+                    Mathf.Lerp(0, new_scale.x, elapsed/duration),
+                    Mathf.Lerp(0, new_scale.y, elapsed/duration),
+                    Mathf.Lerp(0, new_scale.z, elapsed/duration));
 
                 yield return null;
             }
@@ -649,21 +649,21 @@ public class SmartphoneOS : MonoBehaviour
         }
     }
 
-    protected IEnumerator zoom_down_transform(RectTransform r_trans, float speed = 0.2f)
+    protected IEnumerator zoom_down_transform(RectTransform r_trans, float duration = 0.2f)
     {
         if (r_trans)
         {
             Vector3 new_scale = r_trans.localScale;
 
-            float start = 0.0f;
-            while(start < speed)
+            float elapsed = 0.0f;
+            while(elapsed < duration)
             {
-                start += Time.deltaTime;
+                elapsed += Time.deltaTime;
 
                 r_trans.localScale = new Vector3(
-                    Mathf.Lerp(new_scale.x, 0, start/speed),
-                    Mathf.Lerp(new_scale.y, 0, start/speed),
-                    Mathf.Lerp(new_scale.z, 0, start/speed));
+                    Mathf.Lerp(new_scale.x, 0, elapsed/duration),
+                    Mathf.Lerp(new_scale.y, 0, elapsed/duration),
+                    Mathf.Lerp(new_scale.z, 0, elapsed/duration));
 
                 yield return null;
             }
@@ -679,7 +679,7 @@ public class SmartphoneOS : MonoBehaviour
     public void ScheduleNativeNotification(int secondsFromNow, NATIVE_NOTIFICATION_INFO notification)
     {
         // Single slot: a new schedule replaces any pending one.
-        _waitNativeNoti = (float)secondsFromNow;       
+        _waitNativeNoti = secondsFromNow;       
         _nativeNoti = notification;
     }
 

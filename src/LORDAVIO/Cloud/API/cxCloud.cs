@@ -35,10 +35,10 @@ namespace LORDAVIO.Cloud.API {
         {
             get
             {
-                long serverTimeAtAuthentication = serverTime;
-                if(serverTimeAtAuthentication > 0) 
+                long currentServerTime = serverTime;
+                if(currentServerTime > 0) 
                 {
-                    return serverTimeAtAuthentication;
+                    return currentServerTime;
                 }
                 return GetCurrentUnixTimestampMillis();
             }
@@ -686,7 +686,7 @@ namespace LORDAVIO.Cloud.API {
  	                                                   });
         }
 
-        public static void RunServerScript(string sctiptName, Dictionary<string, object> parameters, System.Action<CloudResult> succeeded, System.Action<CloudResult> failed)
+        public static void RunServerScript(string scriptName, Dictionary<string, object> parameters, System.Action<CloudResult> succeeded, System.Action<CloudResult> failed)
         {
             string serverPayload = "{";  
             
@@ -705,7 +705,7 @@ namespace LORDAVIO.Cloud.API {
             }
             serverPayload += " }";
 
-            _bc.ScriptService.RunScript(sctiptName, serverPayload,          
+            _bc.ScriptService.RunScript(scriptName, serverPayload,          
                                                             delegate(string response, object cbObject) 
                                                             {
                                                                 if(succeeded != null)
