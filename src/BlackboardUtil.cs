@@ -57,11 +57,11 @@ public static class BlackboardUtil {
 			// JSON numbers come back as double or long. They are narrowed to float and int, and a
 			// long outside int range does not keep its value.
 			if (entry.v is double){
-				val = (float)((double)entry.v);
+				val = (float)(double)entry.v;
 			}
 			else if (entry.v is long)
 			{
-				val = (int)((long)entry.v);
+				val = (int)(long)entry.v;
 			}
 			else if (entry.v is string)
 			{
@@ -73,7 +73,7 @@ public static class BlackboardUtil {
 				}
 				else
 				{
-					val = (string)entry.v;
+					val = sval;
 				}
 			}
 			else{

@@ -163,9 +163,9 @@ public class BytecoinMiningApp : SmartphoneApp {
 		this.RestartGame();
 	}
 
-	public void SetBestScore(int nb)
+	public void SetBestScore(int score)
 	{
-		this._state.bs = nb;
+		this._state.bs = score;
 		NotifyDataChange(this._data);
 	}
 

@@ -88,9 +88,9 @@ public class BytecoinsBadge : MonoBehaviour
 		}
 	}
 
-	public void Receive(int amount, string receiver, string description = null)
+	public void Receive(int amount, string sender, string description = null)
 	{
-		_wallet.ReceiveByteCoins(amount, receiver, description, notificationOnReceive, null);
+		_wallet.ReceiveByteCoins(amount, sender, description, notificationOnReceive, null);
 	}
 
 	public void OpenWalletShop()

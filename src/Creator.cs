@@ -25,7 +25,7 @@ public class Creator : MonoBehaviour
 	{
 		// A null prefab returns null, and nothing is created.
 		if (!prefab) return null;
-		GameObject obj = GameObject.Instantiate(prefab, position, Quaternion.identity) as GameObject;
+		GameObject obj = GameObject.Instantiate(prefab, position, Quaternion.identity);
 		if (parent)
 		{
 			// The scale is set before parenting, and the parent assignment keeps the world

@@ -140,9 +140,9 @@ public class GameFlowManager : MonoBehaviour {
     void UpdateFlowWait()
     {
         if (_flowWait > 0) {
-            float iElapsed = (TimerUtil.GetCurrentUnixTimestampMillis() - _data.flowWaitStart) / 1000.0f;
-            float iExpected = _data.flowWait;
-            _flowWait = iExpected - iElapsed;
+            float elapsed = (TimerUtil.GetCurrentUnixTimestampMillis() - _data.flowWaitStart) / 1000.0f;
+            float expected = _data.flowWait;
+            _flowWait = expected - elapsed;
             if (_flowWait < 0) {
                 _flowWait = 0;
             }

@@ -19,18 +19,18 @@ public class LauncherApp : SmartphoneApp {
 		}
 
 		// go through installed apps:
-		var z = 0;
+		var slot = 0;
 		foreach(var app in osReference.GetInstalledApps()) {
 			if(app.hiddenApp) continue;
 
 			// Icon slots are filled in order of visible apps, so rootIcons needs at least as many
 			// children as non-hidden apps or GetChild throws.
-			var ico = rootIcons.GetChild(z).GetComponent<AppIcon>();
+			var ico = rootIcons.GetChild(slot).GetComponent<AppIcon>();
 			ico.appId = app.appid;
 
 			// Add throws if two installed apps share an appid.
 			_icons.Add(app.appid, ico);
-			z += 1;
+			slot += 1;
 		}
 
 		StartCoroutine(_BusyAnim());

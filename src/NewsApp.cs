@@ -150,15 +150,15 @@ public class NewsApp : SmartphoneApp {
 	{
 		ClearNewsList();
 
-		var z = 0;
+		var index = 0;
 		foreach(var n in _news) {
-			var nitem = CreateListItem(z, n);
-			nitem.AttachNews(n, z == 0);
+			var nitem = CreateListItem(index, n);
+			nitem.AttachNews(n, index == 0);
 
 			// Only the featured item streams; an empty scene name unloads the current stream
 			// without loading another.
-			if(z == 0) StartCoroutine(LoadStreamingService(n.scene, nitem));
-			z += 1;
+			if(index == 0) StartCoroutine(LoadStreamingService(n.scene, nitem));
+			index += 1;
 		}
 	}
 
@@ -171,21 +171,21 @@ public class NewsApp : SmartphoneApp {
 		}
 
 		// not featured
-		return (NewsListItem) Instantiate(listTemplate, listTemplate.transform.parent);
+		return Instantiate(listTemplate, listTemplate.transform.parent);
 	}
 
 	public void AddNews(string title, string story, string streamingScene, string tag = null)
 	{
 		var reNotifyDelay = 0f;
 
-		var _n = new NEWS_ITEM_DATA();
-		_n.t = title;
-		_n.s = story;
-		_n.scene = streamingScene;
-		_n.tg = string.IsNullOrEmpty(tag)?string.Empty : tag;
+		var item = new NEWS_ITEM_DATA();
+		item.t = title;
+		item.s = story;
+		item.scene = streamingScene;
+		item.tg = string.IsNullOrEmpty(tag)?string.Empty : tag;
 
 		// Newest first, capped at MAX_LIST: the sixth add drops the oldest.
-		_news.Insert(0, _n);
+		_news.Insert(0, item);
 		while(_news.Count > MAX_LIST) {
 			_news.RemoveAt(_news.Count-1);
 		}

@@ -23,16 +23,16 @@ public class SendBytecoins : ActionTask {
     protected override void OnExecute()
 	{
 		SmartphoneOS os = GameObject.FindObjectOfType<SmartphoneOS>();
-		string senderName = string.Empty;
+		string contactName = string.Empty;
 
 		// look up contact name
 		ContactActor contactActor = senderContact.value.GetComponent<ContactActor>();
 		if(contactActor) {
-			senderName = contactActor.name;
+			contactName = contactActor.name;
 		}
 
 		WalletApp walletApp = os.GetApp("wallet").GetComponent<WalletApp>();
-		walletApp.SpendByteCoins(amount.value, senderName, transaction.value, delegate(bool succeeded) {
+		walletApp.SpendByteCoins(amount.value, contactName, transaction.value, delegate(bool succeeded) {
             EndAction(succeeded);
         });
     }

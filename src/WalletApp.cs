@@ -413,7 +413,7 @@ public class WalletApp : SmartphoneApp
 									}
 									_checkGift = false;
 								},
-								delegate(CloudResult error2)
+								delegate(CloudResult error)
 								{
 									_checkGift = false;
 								});
@@ -532,7 +532,7 @@ public class WalletApp : SmartphoneApp
 					ReceiveByteCoins(GetBytecoinsPayment(p.productId), "IAP", p.title, false);
 					ActivateShop(false);
 					
-					Kochava.Tracker.SendEvent(new Kochava.Event(Kochava.EventType.Purchase) { name = p.productId, price = (double)((double)product.price), currency = product.currency });
+					Kochava.Tracker.SendEvent(new Kochava.Event(Kochava.EventType.Purchase) { name = p.productId, price = (double)product.price, currency = product.currency });
 					_paymentJustMade = true;
 				},
 				delegate(CloudResult error)
@@ -635,7 +635,7 @@ public class WalletApp : SmartphoneApp
 		}
 	}
 
-	public void ProcessSmartContractPayment(string contractId, int payment, bool deactiveIfCompleted = true)
+	public void ProcessSmartContractPayment(string contractId, int payment, bool deactivateIfCompleted = true)
 	{
 		if (_state.contracts.ContainsKey(contractId))
 		{
@@ -650,7 +650,7 @@ public class WalletApp : SmartphoneApp
 			sci.amountPaid += payment;
 			if (sci.amountPaid >= sci.amount)
 			{
-				if (deactiveIfCompleted)
+				if (deactivateIfCompleted)
 				{
 					sci.active = false;
 				}
@@ -750,8 +750,8 @@ public class WalletApp : SmartphoneApp
 		if (_state.contracts.ContainsKey(contractId))
 		{
 			SmartContractInfo sci = _state.contracts[contractId];
-			float amountPaid = (float)sci.amountPaid;
-			float amount = (float)sci.amount;
+			float amountPaid = sci.amountPaid;
+			float amount = sci.amount;
 			// Returns a fraction, not a percent: 250 of 1000 gives 0.25; float division makes a
 			// zero amount give Infinity or NaN instead of throwing.
 			return amountPaid / amount;

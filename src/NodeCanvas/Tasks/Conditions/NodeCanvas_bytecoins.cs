@@ -40,7 +40,7 @@ namespace NodeCanvas.Tasks.Conditions
             var contact = contactActor.value.GetComponent<ContactActor>();
             // The 0.001 tolerance lets EqualTo treat a relationship of 4.9995 as equal to 5. An
             // actor without a ContactActor makes the check false.
-            return contact && OperationTools.Compare(contact.relationship, (float)value.value, checkType, 0.001f);
+            return contact && OperationTools.Compare(contact.relationship, value.value, checkType, 0.001f);
         }
     }
 }
