@@ -211,8 +211,8 @@ namespace UnityEngine
 						Slide(Unquote(rest.Substring(0, at)), float.Parse(rest.Substring(at + 1), CultureInfo.InvariantCulture));
 						break;
 					case "type":
-						string[] pt = Split(rest, 2);
-						Type(pt[0], pt.Length > 1 ? Unquote(pt[1]) : "");
+						string[] parts = Split(rest, 2);
+						Type(parts[0], parts.Length > 1 ? Unquote(parts[1]) : "");
 						break;
 					case "key": Key((KeyCode)Enum.Parse(typeof(KeyCode), rest, true)); break;
 					case "pause": Pause(); break;

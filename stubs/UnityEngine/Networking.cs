@@ -93,7 +93,7 @@ namespace UnityEngine.Networking
 		internal byte[] data;
 		internal long code;
 		internal string error;
-		internal bool network;
+		internal bool networkError;
 
 		internal static Task<WebAnswer> Fetch(string url, List<KeyValuePair<string, string>> headers)
 		{
@@ -118,7 +118,7 @@ namespace UnityEngine.Networking
 				}
 				catch (Exception e)
 				{
-					a.network = true;
+					a.networkError = true;
 					a.error = e.InnerException != null ? e.InnerException.Message : e.Message;
 				}
 				return a;
@@ -155,7 +155,7 @@ namespace UnityEngine.Networking
 			Engine.Later(task, () =>
 			{
 				WebAnswer a = task.Result;
-				isNetworkError = a.network;
+				isNetworkError = a.networkError;
 				error = a.error;
 				if (downloadHandler != null) downloadHandler.Receive(a.data, a.error == null);
 				isDone = true;

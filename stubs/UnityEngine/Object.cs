@@ -25,8 +25,8 @@ namespace UnityEngine
 
 		public static bool operator ==(Object a, Object b)
 		{
-			bool aa = a, ab = b;
-			if (!aa || !ab) return aa == ab;
+			bool aAlive = a, bAlive = b;
+			if (!aAlive || !bAlive) return aAlive == bAlive;
 			return ReferenceEquals(a, b);
 		}
 

@@ -109,7 +109,7 @@ namespace LORDAVIO.AppUpdates.API
         {
             int version = 0;
             int scale = 1;
-            int ten = 1;
+            int digitWeight = 1;
             // Walks from the right. Digits accumulate within a part, and each dot multiplies the
             // part's weight by 1000. For example "1.2.3" gives 3 + 2·1000 + 1·1000000 = 1002003.
             // Other characters are ignored, so "1.2b" gives 1002. Versions are only comparable
@@ -120,13 +120,13 @@ namespace LORDAVIO.AppUpdates.API
                 char c = v[i];
                 if (IsNumeric(c))
                 {
-                    version += (int.Parse("" + c) * (ten * scale));
-                    ten *= 10;
+                    version += (int.Parse("" + c) * (digitWeight * scale));
+                    digitWeight *= 10;
                 }
                 else if (c == '.')
                 {
                     scale *= 1000;
-                    ten = 1;
+                    digitWeight = 1;
                 }
             }
             return version;
@@ -177,7 +177,7 @@ namespace LORDAVIO.AppUpdates.API
             if (doc != null)
             {
                 XElement p;
-                XElement root = (XElement)doc.Root;
+                XElement root = doc.Root;
                 p = root.Element("versions");
                 if (p != null)
                 {

@@ -56,12 +56,12 @@ namespace LORDAVIO.AppUpdates.Behaviours
             TriggerCheck();
             if (IsIntervalExpired() || ignoreInterval)
             {
-                cxAppUpdates.CheckForUpdates((check) =>
+                cxAppUpdates.CheckForUpdates((status) =>
                 {
                     // Only a successful check restarts the interval. A failure resets the time to
                     // 0 so that the next call queries again.
                     _lastCheck = Time.realtimeSinceStartup;
-                    TriggerCompleted(check);
+                    TriggerCompleted(status);
                 },
                 (fail) =>
                 {

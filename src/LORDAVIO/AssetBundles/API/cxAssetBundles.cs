@@ -157,16 +157,16 @@ namespace LORDAVIO.AssetBundles.API
 		/// <summary>
 		/// IEM to download a unity asset manifest
 		/// </summary>
-		static IEnumerator DownloadManifestCoroutine(string manifelURL, Action<RemoteBundleInfo> ready, Action<string> error = null)
+		static IEnumerator DownloadManifestCoroutine(string manifestURL, Action<RemoteBundleInfo> ready, Action<string> error = null)
         {
-            using (WWW www = new WWW(manifelURL))
+            using (WWW www = new WWW(manifestURL))
             {
                 yield return www;
                 if (!string.IsNullOrEmpty(www.error))
                 {
                     // error is never null here because LoadRemoteBundleInfo always passes a
                     // wrapper.
-                    error(www.error.ToString());
+                    error(www.error);
                     yield break;
                 }
 
@@ -184,7 +184,7 @@ namespace LORDAVIO.AssetBundles.API
                     // Strips ".manifest" back off to give the bundle URL, for example
                     // "…/cube.manifest" becomes "…/cube". Replace removes every occurrence in the
                     // URL, not just the suffix.
-                    info.url = manifelURL.Replace(".manifest", string.Empty);
+                    info.url = manifestURL.Replace(".manifest", string.Empty);
                     ready(info);
                 }
 

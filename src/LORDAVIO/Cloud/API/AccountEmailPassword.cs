@@ -39,7 +39,7 @@ namespace LORDAVIO.Cloud.API
             if (!cxCloud.IsAuthenticated())
             {
                 // failed must be non-null at this point.
-                failed(new CloudResult(1000000, "Requires Authentication", (string)null));
+                failed(new CloudResult(1000000, "Requires Authentication", null));
                 return;
             }
 
@@ -56,7 +56,7 @@ namespace LORDAVIO.Cloud.API
             else
             {
                 if (failed != null)
-                    failed(new CloudResult(1000000, "Must have a email string", (string)null));
+                    failed(new CloudResult(1000000, "Must have a email string", null));
             }
         }
 
@@ -69,7 +69,7 @@ namespace LORDAVIO.Cloud.API
         {
             if (!cxCloud.IsAuthenticated())
             {
-                failed(new CloudResult(1000000, "Requires Authentication", (string)null));
+                failed(new CloudResult(1000000, "Requires Authentication", null));
                 return;
             }
 
@@ -93,7 +93,7 @@ namespace LORDAVIO.Cloud.API
         {
             if (!cxCloud.IsAuthenticated())
             {
-                failed(new CloudResult(1000000, "Requires Authentication", (string)null));
+                failed(new CloudResult(1000000, "Requires Authentication", null));
                 return;
             }
 
@@ -112,7 +112,7 @@ namespace LORDAVIO.Cloud.API
         {
             if (!cxCloud.IsAuthenticated())
             {
-                failed(new CloudResult(1000000, "Requires Authentication", (string)null));
+                failed(new CloudResult(1000000, "Requires Authentication", null));
                 return;
             }
 
